@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+
+namespace CYRINO.Dravalin {
+  public delegate void LTTrackPreSendHandler(Dictionary<string, object> arguments);
+
+  public delegate void LTTrackQETrackHandler(string name, Dictionary<string, object> arguments, string category);
+
+  public delegate void LTTrackResponseHandler(string trackMethod, string data, string errorMessage);
+
+  public enum LTTrackFriendAction {
+    LTTrackFriendActionAdd,
+    LTTrackFriendActionRemove
+  };
+
+  public enum LTTrackGoodsSubType {
+    LTTrackGoodsSubTypePerpetual,
+    /// <summary>
+    /// Null is 1, so a default LTTrackGoodsSubType is Perpetual, not Null.
+    /// </summary>
+    LTTrackGoodsSubTypeNull
+  };
+
+  public enum LTTrackGoodsType {
+    LTTrackGoodsTypeConsumable,
+    LTTrackGoodsTypeDurable
+  };
+
+  /// <summary>
+  /// These members take implicit values 0, 1, 2 and so on in order, so inserting or reordering one
+  /// renumbers every member after it.
+  /// </summary>
+  public enum LTTrackPaymentProvider {
+    LTTrackPaymentProviderAndroid,
+    LTTrackPaymentProviderATT,
+    LTTrackPaymentProviderFBCredits,
+    LTTrackPaymentProviderGameCard,
+    LTTrackPaymentProviderGlobalCollect,
+    LTTrackPaymentProviderITunes,
+    LTTrackPaymentProviderOfferPal,
+    LTTrackPaymentProviderPaymenTech,
+    LTTrackPaymentProviderPayPal,
+    LTTrackPaymentProviderSprint,
+    LTTrackPaymentProviderTMobile
+  };
+
+  public enum LTTrackPerfMetric {
+    LTTrackPerfMetricAPI,
+    LTTrackPerfMetricFPS,
+    LTTrackPerfMetricBandwidth,
+    LTTrackPerfMetricMemUsage,
+    LTTrackPerfMetricTransition,
+    LTTrackPerfMetricRequest,
+    LTTrackPerfMetricLoad,
+    LTTrackPerfMetricError,
+    LTTrackPerfMetricTiming
+  };
+
+  public enum LTTrackPermissionAction {
+    LTTrackPermissionActionGrant,
+    LTTrackPermissionActionDeny
+  };
+
+  /// <summary>
+  /// 1 and 24 match ZDKSNID, but 22 appears only here; ZDKSNID has no member with that value.
+  /// </summary>
+  public enum LTTrackSNID : int {
+    Facebook    = 1,
+    LTWFN       = 22,
+    Anonymous   = 24
+  };
+}

@@ -1,0 +1,6 @@
+using System.Collections;
+
+/// <summary>
+/// Returns an IEnumerator so each initializer can run as a coroutine.
+/// </summary>
+public delegate IEnumerator SVInitializerCoroutine();
