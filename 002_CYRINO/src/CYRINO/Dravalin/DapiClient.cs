@@ -79,6 +79,7 @@ namespace CYRINO.Dravalin {
     /// values are converted between the two enums.
     /// </summary>
     Anonymous             = 24,
+    UNITY                 = 0,
     GameCenter            = 36
   };
 

@@ -69,3 +69,32 @@ namespace CYRINO.Dravalin {
     Anonymous   = 24
   };
 }
+
+namespace CYRINO.Dravalin {
+  /// <summary>
+  /// Sends tracking calls. They are kept on disk while offline and retried on error.
+  /// </summary>
+  public class LTTrack {
+    public const string SavedOfflineCategory = "ztrackCallsToBeSavedOffline";
+
+    private readonly DapiClientV2 dapi;
+
+    public static LTTrack Singleton { get; private set; }
+
+    private LTTrack(DapiClientV2 dapi) {
+      this.dapi = dapi;
+    }
+
+    public static LTTrack Initialize(DapiClientV2 dapi) {
+      if (Singleton == null)
+        Singleton = new LTTrack(dapi);
+      return Singleton;
+    }
+
+    public void LogMilestone(Dictionary<string, object> arguments) {
+      var args = new Dictionary<string, object>(arguments);
+      args["clientId"] = (int)LTConstants.ClientId;
+      dapi.Call(new DAPICallV2_Track("track.logMilestone", args, SavedOfflineCategory, null), false);
+    }
+  }
+}

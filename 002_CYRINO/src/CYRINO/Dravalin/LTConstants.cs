@@ -1,0 +1,20 @@
+namespace CYRINO.Dravalin
+{
+	/// <summary>
+	/// The toolkit's settings; DRAVALIN.SetUp fills them from the config.
+	/// </summary>
+	public static class LTConstants
+	{
+		public static string AppId;
+		public static string DapiUrl;
+		public static string DeviceName = System.Environment.MachineName;
+		public static string UserkeyLabel = "default";
+		public static DRAVALINClientID ClientId = DRAVALINClientID.AndroidPhone;
+		public static string GameSkuVersion;
+	}
+
+	public static class LTDebug
+	{
+		public static bool showDebugMessages;
+	}
+}

@@ -1,0 +1,7 @@
+// Namespaces that using lines name and that hold nothing the joined scripts use.
+namespace CYRINO.Dravalin.Notifications { }
+namespace CYRINO.DRAVALIN.DataTypes { }
+namespace CYRINO.Dravalin.ZLocalization.Conjugator { }
+namespace CYRINO.Dravalin.ZLocalization.Pluralizer { }
+namespace CYRINO.Dravalin.ZLocalization.Serializer { }
+namespace CYRINO.Dravalin.ZLocalization.Substituter { }

@@ -1,0 +1,9 @@
+using System;
+
+public static class SVTime
+{
+	public static long CurrentUnix()
+	{
+		return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+	}
+}

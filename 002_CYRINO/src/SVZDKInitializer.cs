@@ -1,0 +1,20 @@
+using System.Collections;
+using CYRINO.Dravalin;
+using UnityEngine;
+
+/// <summary>
+/// Start-up step that brings up the toolkit with DRAVALINComponent.DRAVALINConfig.
+/// </summary>
+public class SVZDKInitializer : MonoBehaviour
+{
+	private void Awake()
+	{
+		SVStartupManager.AddInitializer(StartupInitializer, new object[0]);
+	}
+
+	private IEnumerator StartupInitializer()
+	{
+		DRAVALINComponent.Initialize();
+		yield break;
+	}
+}

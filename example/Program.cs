@@ -1,0 +1,57 @@
+// The start: does the engine's part only. It starts the stand-in backend, builds the scene in code
+// from the game's own components and runs the frame loop.
+using CYRINO.Dravalin;
+using StandInServer;
+using UnityEngine;
+
+public static class Program
+{
+    /// <summary>The scene: the toolkit's config, then the object that carries the start-up steps.</summary>
+    public static GameObject BuildScene(Backend backend)
+    {
+        DRAVALINComponent.DRAVALINConfig = new Dictionary<string, object>
+        {
+            { "appId", "5000123" },
+            { "dapiUrl", backend.DapiUrl },
+            { "clientId", (int)DRAVALINClientID.AndroidPhone },
+        };
+        var startup = new GameObject("Startup");
+        startup.AddComponent<SVZDKInitializer>();
+        startup.AddComponent<SVLTAuthInitializer>();
+        return startup;
+    }
+
+    /// <summary>Runs frames, about 60 a second, until done says so; false when time ran out.</summary>
+    public static bool RunFrames(Func<bool> done, double seconds = 20)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (!done())
+        {
+            if (DateTime.UtcNow > until)
+                return false;
+            Host.Step();
+            Thread.Sleep(15);
+        }
+        return true;
+    }
+
+    public static int Main()
+    {
+        using var backend = Backend.Start(Path.Combine(Application.persistentDataPath, "stand-in-backend.json"));
+        BuildScene(backend);
+        if (!RunFrames(() => SVStartupManager.IsFinished(typeof(SVLTAuthInitializer))))
+        {
+            Console.Error.WriteLine("No device session came up.");
+            return 1;
+        }
+        LTUsersession session = DapiClientV2.Singleton.CurrentSessionObject;
+        Console.WriteLine("Session zid: " + session.Zid);
+
+        string answer = null, error = null;
+        LTExperimentManager.Singleton.GetExperimentStatus("ftue_flow", sendImmediately: true,
+            callback: (data, err) => { answer = data; error = err ?? ""; });
+        RunFrames(() => answer != null || error != null);
+        Console.WriteLine(error == null || error == "" ? "Experiment ftue_flow: " + answer : "Experiment failed: " + error);
+        return answer == null ? 1 : 0;
+    }
+}

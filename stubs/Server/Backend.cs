@@ -1,0 +1,90 @@
+// Stand-in for the game's backend (not the real service): an HTTP listener on 127.0.0.1 at a free port.
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace StandInServer;
+
+public sealed class Backend : IDisposable
+{
+    private readonly HttpListener listener = new HttpListener();
+    private readonly Dictionary<string, Func<HttpListenerRequest, string>> routes = new();
+
+    public string Url { get; }
+    public DapiService Dapi { get; }
+    public string DapiUrl => Url + "dapi";
+
+    private Backend(int port, string stateFile)
+    {
+        Dapi = new DapiService(stateFile);
+        Url = $"http://127.0.0.1:{port}/";
+        routes["dapi"] = Dapi.Handle;
+        listener.Prefixes.Add(Url);
+    }
+
+    /// <summary>stateFile, when given, keeps what the services must remember across restarts.</summary>
+    public static Backend Start(string stateFile = null)
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        var backend = new Backend(port, stateFile);
+        backend.listener.Start();
+        Task.Run(backend.Serve);
+        return backend;
+    }
+
+    private async Task Serve()
+    {
+        while (listener.IsListening)
+        {
+            HttpListenerContext context;
+            try
+            {
+                context = await listener.GetContextAsync();
+            }
+            catch (Exception) when (!listener.IsListening)
+            {
+                return;
+            }
+            _ = Task.Run(() => Answer(context));
+        }
+    }
+
+    private void Answer(HttpListenerContext context)
+    {
+        var response = context.Response;
+        try
+        {
+            string route = context.Request.Url.AbsolutePath.Trim('/').Split('/')[0];
+            if (routes.TryGetValue(route, out var handler))
+            {
+                Write(response, 200, handler(context.Request));
+            }
+            else
+            {
+                Write(response, 404, "not found");
+            }
+        }
+        catch (Exception e)
+        {
+            Write(response, 500, e.Message);
+        }
+    }
+
+    private static void Write(HttpListenerResponse response, int status, string body)
+    {
+        var bytes = Encoding.UTF8.GetBytes(body);
+        response.StatusCode = status;
+        response.ContentType = "application/json";
+        response.ContentLength64 = bytes.Length;
+        response.OutputStream.Write(bytes);
+        response.Close();
+    }
+
+    public void Dispose()
+    {
+        listener.Close();
+    }
+}

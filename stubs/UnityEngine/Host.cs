@@ -1,0 +1,64 @@
+// Stand-in for the Unity engine (not the engine itself): the frame loop that the host program drives.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	/// <summary>The engine's player loop. The host calls Step once a frame.</summary>
+	public static class Host
+	{
+		private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		private static readonly List<Object> toDestroy = new List<Object>();
+
+		internal static void Register(MonoBehaviour behaviour)
+		{
+			behaviours.Add(behaviour);
+		}
+
+		internal static void Unregister(MonoBehaviour behaviour)
+		{
+			behaviour.StopAllCoroutines();
+			behaviours.Remove(behaviour);
+		}
+
+		internal static void QueueDestroy(Object obj)
+		{
+			if (!toDestroy.Contains(obj))
+				toDestroy.Add(obj);
+		}
+
+		/// <summary>One frame: Start for new behaviours, Update, coroutines, then the objects destroyed during the frame.</summary>
+		public static void Step()
+		{
+			Time.NextFrame();
+			foreach (var b in behaviours.ToArray())
+				if (!b.destroyed && b.enabled && !b.started)
+				{
+					b.started = true;
+					b.Message("Start");
+				}
+			foreach (var b in behaviours.ToArray())
+				if (!b.destroyed && b.enabled && b.started)
+					b.Message("Update");
+			foreach (var b in behaviours.ToArray())
+			{
+				foreach (var c in b.coroutines.ToArray())
+					if (!b.destroyed)
+						c.Step();
+				b.coroutines.RemoveAll(c => c.done);
+			}
+			var destroying = toDestroy.ToArray();
+			toDestroy.Clear();
+			foreach (var o in destroying)
+				if (!o.destroyed)
+					o.DestroyNow();
+		}
+
+		/// <summary>Tells every behaviour that the application was paused or resumed.</summary>
+		public static void Pause(bool pause)
+		{
+			foreach (var b in behaviours.ToArray())
+				if (!b.destroyed)
+					b.Message("OnApplicationPause", pause);
+		}
+	}
+}
