@@ -13,6 +13,8 @@ public sealed class Backend : IDisposable
     public string Url { get; }
     public DapiService Dapi { get; }
     public string DapiUrl => Url + "dapi";
+    /// <summary>The path of every request received, in order, with when it came.</summary>
+    public List<(string Path, DateTime At)> Requests { get; } = new();
 
     private Backend(int port, string stateFile)
     {
@@ -57,6 +59,8 @@ public sealed class Backend : IDisposable
         var response = context.Response;
         try
         {
+            lock (Requests)
+                Requests.Add((context.Request.Url.AbsolutePath, DateTime.UtcNow));
             string route = context.Request.Url.AbsolutePath.Trim('/').Split('/')[0];
             if (routes.TryGetValue(route, out var handler))
             {

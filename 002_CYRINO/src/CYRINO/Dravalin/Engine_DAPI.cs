@@ -397,6 +397,7 @@ namespace CYRINO.Dravalin
 						// Deleted even when reading failed, so an unreadable file is never tried
 						// again.
 						DeleteData(hostFile);
+						PlayerPrefs.SetInt(saveStatsTrackerKey, 0);
 					}
 					
 					//retrieve queued stat saved in tempsave.txt
@@ -409,6 +410,7 @@ namespace CYRINO.Dravalin
 							AddQueuedStatsToBatchedCalls (lines);
 						}
 						DeleteData ( tempFile );
+						PlayerPrefs.SetInt(tempSaveStatsTrackerKey, 0);
 					}
 				}
 				
@@ -689,8 +691,8 @@ namespace CYRINO.Dravalin
 				if (queueStatsList.Count > 0)
 				{						
 					string jz = CYRINO.Dravalin.ZMiniJSON.Json.Serialize(queueStatsList);
-					// WriteAllText replaces the file, so only the latest offline batch for each
-					// file is kept. Nothing pending on disk is merged in.
+					// Each batch is added as one more line, so earlier offline batches stay
+					// until they are sent.
 					if (WriteDataContents(jz, hostFile))
 					{
 						int currCount = PlayerPrefs.GetInt(saveStatsTrackerKey, 0);
@@ -766,7 +768,7 @@ namespace CYRINO.Dravalin
 		{
 			try
 			{
-				File.WriteAllText(dataPath, contents);
+				File.AppendAllText(dataPath, contents + "\n");
 				return true;
 			}
 			catch(Exception)

@@ -12,7 +12,7 @@ namespace CYRINO.Dravalin
 		private readonly LTUsersessionManager sessions;
 		private readonly LTUserKeyStore keyStore;
 
-		public static LTAuth Singleton { get; private set; }
+		private static LTAuth instance;
 
 		private LTAuth(DapiClientV2 dapi, LTUsersessionManager sessions, LTUserKeyStore keyStore)
 		{
@@ -23,12 +23,12 @@ namespace CYRINO.Dravalin
 
 		public static LTAuth Initialize(DapiClientV2 dapi, LTUsersessionManager sessions, LTUserKeyStore keyStore)
 		{
-			if (Singleton == null)
+			if (instance == null)
 			{
-				Singleton = new LTAuth(dapi, sessions, keyStore);
-				Singleton.Start();
+				instance = new LTAuth(dapi, sessions, keyStore);
+				instance.Start();
 			}
-			return Singleton;
+			return instance;
 		}
 
 		private void Start()

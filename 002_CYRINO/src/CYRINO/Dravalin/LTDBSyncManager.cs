@@ -5,13 +5,13 @@ namespace CYRINO.Dravalin
 	/// </summary>
 	public class LTDBSyncManager
 	{
-		public static LTDBSyncManager Singleton { get; private set; }
+		private static LTDBSyncManager instance;
 
 		public static LTDBSyncManager Initialize(DapiClientV2 dapi, LTUserKeyStore keyStore)
 		{
-			if (Singleton == null)
-				Singleton = new LTDBSyncManager();
-			return Singleton;
+			if (instance == null)
+				instance = new LTDBSyncManager();
+			return instance;
 		}
 	}
 }

@@ -5,13 +5,13 @@ namespace CYRINO.Dravalin
 	/// </summary>
 	public class ZoomManager
 	{
-		public static ZoomManager Singleton { get; private set; }
+		private static ZoomManager instance;
 
 		public static ZoomManager Initialize(DapiClientV2 dapi)
 		{
-			if (Singleton == null)
-				Singleton = new ZoomManager();
-			return Singleton;
+			if (instance == null)
+				instance = new ZoomManager();
+			return instance;
 		}
 	}
 }
