@@ -15,6 +15,7 @@ public static class Program
             { "dapiUrl", backend.DapiUrl },
             { "clientId", (int)DRAVALINClientID.AndroidPhone },
         };
+        SVZRuntime.Current["WebViralURL"] = backend.Url + "viral";
         var startup = new GameObject("Startup");
         startup.AddComponent<SVZDKInitializer>();
         startup.AddComponent<SVLTAuthInitializer>();

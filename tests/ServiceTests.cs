@@ -59,13 +59,14 @@ public class ServiceTests
         var found = Identity(cb => identities.GetAllIdentitiesForZid(new List<string> { zid }, null, cb));
         Assert.Equal("fb-77", ((Dictionary<string, object>)found.Data[zid])["1"]);
 
-        Identity(cb => identities.AssignPlayerIdToZid(LTConstants.AppId, zid, "player-x", false, cb));
+        string other = "777777";
+        Identity(cb => identities.AssignPlayerIdToZid(LTConstants.AppId, other, "player-x", false, cb));
         var networkIds = Identity(cb => identities.GetNetworkIdsForPlayerIds(new List<string> { "player-x" }, null, false, cb));
-        Assert.Equal(zid, networkIds.Data["player-x"]);
-        var players = Identity(cb => identities.GetUserPlayerIdsInNetwork(new List<string> { zid }, null, null, false, cb));
-        Assert.Equal("player-x", players.Data[zid]);
+        Assert.Equal(other, networkIds.Data["player-x"]);
+        var players = Identity(cb => identities.GetUserPlayerIdsInNetwork(new List<string> { other }, null, null, false, cb));
+        Assert.Equal("player-x", players.Data[other]);
         Identity(cb => identities.RemovePlayerId(LTConstants.AppId, "player-x", false, cb));
-        Assert.Empty(Identity(cb => identities.GetUserPlayerIdsInNetwork(new List<string> { zid }, null, null, false, cb)).Data);
+        Assert.Empty(Identity(cb => identities.GetUserPlayerIdsInNetwork(new List<string> { other }, null, null, false, cb)).Data);
         Assert.Contains("player-x", Identity(cb => identities.RemovePlayerId(LTConstants.AppId, "player-x", false, cb)).Error);
 
         var removed = Identity(cb => identities.Disassociate(cb));

@@ -5,13 +5,17 @@ using System.Text;
 
 namespace StandInServer;
 
+/// <summary>A route's answer: status, body and any extra headers.</summary>
+public sealed record Reply(int Status, string Body, Dictionary<string, string> Headers = null);
+
 public sealed class Backend : IDisposable
 {
     private readonly HttpListener listener = new HttpListener();
-    private readonly Dictionary<string, Func<HttpListenerRequest, string>> routes = new();
+    private readonly Dictionary<string, Func<HttpListenerRequest, Reply>> routes = new();
 
     public string Url { get; }
     public DapiService Dapi { get; }
+    public SocialService Social { get; }
     public string DapiUrl => Url + "dapi";
     /// <summary>The path of every request received, in order, with when it came.</summary>
     public List<(string Path, DateTime At)> Requests { get; } = new();
@@ -20,7 +24,10 @@ public sealed class Backend : IDisposable
     {
         Dapi = new DapiService(stateFile);
         Url = $"http://127.0.0.1:{port}/";
-        routes["dapi"] = Dapi.Handle;
+        Social = new SocialService(Dapi);
+        routes["dapi"] = request => new Reply(200, Dapi.Handle(request));
+        routes["social"] = Social.Handle;
+        routes["viral"] = Social.AcceptViral;
         listener.Prefixes.Add(Url);
     }
 
@@ -64,7 +71,10 @@ public sealed class Backend : IDisposable
             string route = context.Request.Url.AbsolutePath.Trim('/').Split('/')[0];
             if (routes.TryGetValue(route, out var handler))
             {
-                Write(response, 200, handler(context.Request));
+                var reply = handler(context.Request);
+                foreach (var header in reply.Headers ?? new Dictionary<string, string>())
+                    response.AddHeader(header.Key, header.Value);
+                Write(response, reply.Status, reply.Body);
             }
             else
             {
@@ -75,6 +85,12 @@ public sealed class Backend : IDisposable
         {
             Write(response, 500, e.Message);
         }
+    }
+
+    public static string Body(HttpListenerRequest request)
+    {
+        using var reader = new StreamReader(request.InputStream, Encoding.UTF8);
+        return reader.ReadToEnd();
     }
 
     private static void Write(HttpListenerResponse response, int status, string body)

@@ -43,6 +43,16 @@ public sealed class DapiService
         ["store_layout"] = new Experiment { Variants = new[] { "control", "grid", "list" }, Version = 1, Start = "2026-06-01 00:00:00", End = "2027-06-01 00:00:00" },
     };
     private readonly Dictionary<(string, long), string> variants = new();
+    private readonly Dictionary<string, (string Password, long Zid)> accounts = new();
+    private readonly Dictionary<long, (string FirstName, string Image)> profiles = new();
+    private readonly Dictionary<(int, string), long> networkUsers = new();
+
+    /// <summary>The devices registered for push messages, per zid.</summary>
+    public Dictionary<long, List<JsonObject>> PushContacts { get; } = new();
+    /// <summary>Every push message delivered: to whom, to which device token, and the message.</summary>
+    public List<(long Zid, string Token, JsonObject Message)> Pushes { get; } = new();
+    /// <summary>Every install-tracker event received, in order.</summary>
+    public List<(string Method, JsonObject Arguments)> InstallEvents { get; } = new();
 
     /// <summary>The registered devices are kept in stateFile, when one is given, so they outlive a restart.</summary>
     public DapiService(string stateFile)
@@ -61,6 +71,24 @@ public sealed class DapiService
         nextZid = Math.Max(nextZid, device.Zid);
     }
 
+    public bool IsToken(long zid, string token)
+    {
+        lock (gate)
+            return tokens.TryGetValue(zid, out var expected) && expected == token;
+    }
+
+    public long? ZidOfToken(string token)
+    {
+        lock (gate)
+            return tokens.Where(t => t.Value == token).Select(t => (long?)t.Key).FirstOrDefault();
+    }
+
+    public string PlayerIdOf(long zid)
+    {
+        lock (gate)
+            return playerIds.TryGetValue(zid, out var playerId) ? playerId : null;
+    }
+
     /// <summary>Every tracking call received, in order, with its arguments.</summary>
     public List<(string Method, JsonObject Arguments)> Tracked { get; } = new();
     /// <summary>Every goal logged, with the player and the call's arguments.</summary>
@@ -69,10 +97,7 @@ public sealed class DapiService
     /// <summary>Takes the form fields v and p; answers {"calls":[...]}, one entry a call, in order.</summary>
     public string Handle(HttpListenerRequest request)
     {
-        string body;
-        using (var reader = new StreamReader(request.InputStream))
-            body = reader.ReadToEnd();
-        var form = HttpUtility.ParseQueryString(body);
+        var form = HttpUtility.ParseQueryString(Backend.Body(request));
         JsonObject packed;
         try
         {
@@ -131,6 +156,16 @@ public sealed class DapiService
         switch (method)
         {
             case "auth.registerDevice": return RegisterDevice(args);
+            case "account.createAndLogin": return CreateAccount(args);
+            case "account.getOrMigrateAndLogin": return Login(args);
+            case "Profile.get": return Profiles(args);
+            case "Identities.getZids": return GetZids(args);
+            case "pushnotification.addToContactList": return AddContact(args, caller);
+            case "pushnotification.send": return SendPush(args);
+            case "installtracker.publish":
+            case "installTracker.adNetworkOptimize":
+                InstallEvents.Add((method, (JsonObject)args.DeepClone()));
+                return true;
             case "experiment.exists": return experiments.ContainsKey(Name(args));
             case "experiment.getDate":
                 string type = (string)args["type"];
@@ -189,6 +224,96 @@ public sealed class DapiService
             ["snid"] = AnonymousSnid,
             ["expires"] = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds().ToString(),
         };
+    }
+
+    private long NewUser(string token)
+    {
+        long zid = ++nextZid;
+        tokens[zid] = token ?? Guid.NewGuid().ToString("N");
+        return zid;
+    }
+
+    private JsonObject Session(long zid) => new JsonObject
+    {
+        ["zid"] = zid,
+        ["token"] = tokens[zid],
+        ["expires"] = DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds().ToString(),
+    };
+
+    private JsonNode CreateAccount(JsonObject args)
+    {
+        string email = (string)args["email"], password = (string)args["password"];
+        if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(password))
+            throw new Failure("account.incomplete", "An email and a password are needed");
+        if (accounts.ContainsKey(email))
+            throw new Failure("account.exists", "There is an account for " + email);
+        long zid = NewUser(null);
+        accounts[email] = (password, zid);
+        profiles[zid] = ((string)args["username"] ?? email, "http://127.0.0.1/pictures/" + zid);
+        return Session(zid);
+    }
+
+    private JsonNode Login(JsonObject args)
+    {
+        string email = (string)args["email"] ?? "";
+        if (!accounts.TryGetValue(email, out var account) || account.Password != (string)args["password"])
+            throw new Failure("account.badLogin", "Wrong email or password");
+        return Session(account.Zid);
+    }
+
+    private JsonNode Profiles(JsonObject args)
+    {
+        var result = new JsonObject();
+        foreach (var z in args["zids"] as JsonArray ?? new JsonArray())
+            if (long.TryParse(z.ToString(), out long zid) && profiles.TryGetValue(zid, out var profile))
+                result[z.ToString()] = new JsonObject { ["firstName"] = profile.FirstName, ["image"] = profile.Image };
+        return result;
+    }
+
+    /// <summary>The zid of each network user; one seen for the first time gets a new zid.</summary>
+    private JsonNode GetZids(JsonObject args)
+    {
+        int snid = (int)args["snId"];
+        var result = new JsonObject();
+        foreach (var u in args["userIds"] as JsonArray ?? new JsonArray())
+        {
+            string userId = (string)u;
+            if (!networkUsers.TryGetValue((snid, userId), out long zid))
+            {
+                networkUsers[(snid, userId)] = zid = NewUser(null);
+                identities[zid] = new Dictionary<int, string> { [snid] = userId };
+            }
+            result[userId] = zid.ToString();
+        }
+        return result;
+    }
+
+    private JsonNode AddContact(JsonObject args, long? caller)
+    {
+        if (caller == null || !long.TryParse(args["zid"]?.ToString(), out long zid))
+            throw new Failure("push.noSession", "A contact is added for a signed-in user");
+        var contact = args["contact"] as JsonObject;
+        if (contact == null || string.IsNullOrEmpty((string)contact["token"]))
+            throw new Failure("push.noToken", "A contact needs a device token");
+        contact = (JsonObject)contact.DeepClone();
+        contact["transport"] = args["transport"]?.DeepClone();
+        if (!PushContacts.TryGetValue(zid, out var list))
+            PushContacts[zid] = list = new List<JsonObject>();
+        list.RemoveAll(c => (string)c["token"] == (string)contact["token"]);
+        list.Add(contact);
+        return true;
+    }
+
+    /// <summary>Delivers the message to every device the receiver registered.</summary>
+    private JsonNode SendPush(JsonObject args)
+    {
+        var receiver = args["receiver"] as JsonObject;
+        if (receiver == null || !long.TryParse(receiver["zid"]?.ToString(), out long zid))
+            throw new Failure("push.noReceiver", "A push needs a receiver zid");
+        var contacts = PushContacts.TryGetValue(zid, out var list) ? list : new List<JsonObject>();
+        foreach (var contact in contacts)
+            Pushes.Add((zid, (string)contact["token"], (JsonObject)args.DeepClone()));
+        return new JsonObject { ["delivered"] = contacts.Count };
     }
 
     private static string Name(JsonObject args) => (string)args["experimentName"];

@@ -8,6 +8,7 @@ namespace UnityEngine
 	{
 		private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		private static readonly List<Object> toDestroy = new List<Object>();
+		private static readonly Queue<(string, string, string)> messages = new Queue<(string, string, string)>();
 
 		internal static void Register(MonoBehaviour behaviour)
 		{
@@ -26,10 +27,33 @@ namespace UnityEngine
 				toDestroy.Add(obj);
 		}
 
-		/// <summary>One frame: Start for new behaviours, Update, coroutines, then the objects destroyed during the frame.</summary>
+		/// <summary>A native plug-in's message to the game (UnitySendMessage): on the next frame, the named
+		/// method of the components of the game object of that name gets the message.</summary>
+		public static void SendMessage(string objectName, string methodName, string message)
+		{
+			lock (messages)
+				messages.Enqueue((objectName, methodName, message));
+		}
+
+		/// <summary>One frame: native messages, Start for new behaviours, Update, coroutines, then the objects
+		/// destroyed during the frame.</summary>
 		public static void Step()
 		{
 			Time.NextFrame();
+			(string, string, string)[] arrived;
+			lock (messages)
+			{
+				arrived = messages.ToArray();
+				messages.Clear();
+			}
+			foreach (var (objectName, methodName, message) in arrived)
+			{
+				var target = GameObject.Find(objectName);
+				if (target != null)
+					target.SendMessage(methodName, message);
+				else
+					Debug.LogWarning("SendMessage: no game object named " + objectName);
+			}
 			foreach (var b in behaviours.ToArray())
 				if (!b.destroyed && b.enabled && !b.started)
 				{

@@ -11,6 +11,10 @@ namespace CYRINO.Dravalin
 		public static string UserkeyLabel = "default";
 		public static DRAVALINClientID ClientId = DRAVALINClientID.AndroidPhone;
 		public static string GameSkuVersion;
+		public static string BundleId;
+		public static string Platform = "android";
+		public static string HasOffersAdvertisementId;
+		public static string HasOffersConversionKey;
 	}
 
 	public static class LTDebug

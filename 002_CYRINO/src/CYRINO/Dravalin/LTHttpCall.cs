@@ -104,7 +104,7 @@ namespace CYRINO.Dravalin
 			}
 
 			DapiClientV2 dapi = DapiClientV2.Singleton;
-			DapiSession sess = dapi.CurrentSessionObject;
+			LTUsersession sess = dapi.CurrentSessionObject;
 
 			if (sess == null) {
 				if (callback != null) {
@@ -157,7 +157,7 @@ namespace CYRINO.Dravalin
 			}
 			
 			DapiClientV2 dapi = DapiClientV2.Singleton;
-			DapiSession sess = dapi.CurrentSessionObject;
+			LTUsersession sess = dapi.CurrentSessionObject;
 			
 			if (hasAuthorization && sess == null) {
 				if (callback != null) {

@@ -60,10 +60,12 @@ namespace CYRINO.Dravalin
 		#region Native Calls
 		private static void _FetchAndroidId(string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.installtracker.InstallTracker").CallStatic("_FetchAndroidId", callbackKey);
 		}
 
 		private static void _GetDefaultArgsFromNativeCode(string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.installtracker.InstallTracker").CallStatic("_GetDefaultArgsFromNativeCode", callbackKey);
 		}
 		#endregion
 

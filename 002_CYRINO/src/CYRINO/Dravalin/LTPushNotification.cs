@@ -88,10 +88,12 @@ namespace CYRINO.Dravalin
 
 		private static void _RegisterForADM(string senderId, string callbackKey)
 		{
+			new UnityEngine.AndroidJavaClass("com.lv.supermaket.pushnotification.PushNotification").CallStatic("_RegisterForADM", senderId, callbackKey);
 		}
 
 		private static void _RegisterForGCM(string senderId, string callbackKey)
 		{
+			new UnityEngine.AndroidJavaClass("com.lv.supermaket.pushnotification.PushNotification").CallStatic("_RegisterForGCM", senderId, callbackKey);
 		}
 
 		public static string GetPushNotifZid()

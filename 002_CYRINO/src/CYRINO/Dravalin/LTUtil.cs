@@ -34,6 +34,16 @@ namespace CYRINO.Dravalin
 			}
 		}
 
+		/// <summary>
+		/// The value under key converted to T; throws when the key is missing.
+		/// </summary>
+		public static T GetOrThrow<T>(this Dictionary<string, object> dict, string key)
+		{
+			if (!dict.ContainsKey(key))
+				throw new KeyNotFoundException("Missing key " + key);
+			return dict.GetOrDefault(key, default(T));
+		}
+
 		public static Dictionary<string, object> GetDictionary(this Dictionary<string, object> dict, string key)
 		{
 			return dict.GetOrDefault(key, (Dictionary<string, object>)null);
