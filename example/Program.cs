@@ -6,7 +6,8 @@ using UnityEngine;
 
 public static class Program
 {
-    /// <summary>The scene: the toolkit's config, then the object that carries the start-up steps.</summary>
+    /// <summary>The scene: the toolkit's config and the outside hosts pointed at the stand-in backend, the
+    /// object that receives native messages, then the object that carries the start-up steps.</summary>
     public static GameObject BuildScene(Backend backend)
     {
         DRAVALINComponent.DRAVALINConfig = new Dictionary<string, object>
@@ -16,6 +17,8 @@ public static class Program
             { "clientId", (int)DRAVALINClientID.AndroidPhone },
         };
         SVZRuntime.Current["WebViralURL"] = backend.Url + "viral";
+        Environment.SetEnvironmentVariable("STAND_IN_HOSTS", backend.HostMap);
+        new GameObject(UnityMessageReceiver.GAME_OBJECT).AddComponent<UnityMessageReceiver>();
         var startup = new GameObject("Startup");
         startup.AddComponent<SVZDKInitializer>();
         startup.AddComponent<SVLTAuthInitializer>();

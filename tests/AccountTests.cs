@@ -99,6 +99,7 @@ public class AccountTests
         var device = Game.Dapi.CurrentSessionObject;
         string email = "player" + Guid.NewGuid().ToString("N") + "@example.org";
         string result = null;
+        LTMiSocial.PlayerName = null;
         try
         {
             LTMiSocialWFN.CreateAccountAndLogin(email, "secret", "Robin", DRAVALINComponent.RegisterCallback(() => result = "ok", () => result = "failed"));

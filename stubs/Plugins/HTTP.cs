@@ -121,13 +121,29 @@ namespace HTTP
 			});
 		}
 
+		/// <summary>
+		/// The setting STAND_IN_HOSTS, "origin=base;origin=base", sends a request for an origin (scheme,
+		/// host and port) to the base that stands in for it.
+		/// </summary>
+		private static Uri StandInHost(Uri target)
+		{
+			string origin = target.GetLeftPart(UriPartial.Authority);
+			foreach (var entry in (Environment.GetEnvironmentVariable("STAND_IN_HOSTS") ?? "").Split(';'))
+			{
+				int eq = entry.IndexOf('=');
+				if (eq > 0 && string.Equals(entry.Substring(0, eq).TrimEnd('/'), origin, StringComparison.OrdinalIgnoreCase))
+					return new Uri(entry.Substring(eq + 1).TrimEnd('/') + target.PathAndQuery);
+			}
+			return target;
+		}
+
 		private async Task<Response> Exchange()
 		{
 			if (artificialLatencyMilliseconds > 0)
 				await Task.Delay(artificialLatencyMilliseconds);
 			if (artificialFailure)
 				throw new Exception("Artificial failure");
-			var message = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), uri);
+			var message = new HttpRequestMessage(new HttpMethod(method.ToUpperInvariant()), StandInHost(uri));
 			if (bytes != null && bytes.Length > 0)
 				message.Content = new ByteArrayContent(bytes);
 			foreach (var name in headers.Keys)

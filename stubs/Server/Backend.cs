@@ -16,6 +16,11 @@ public sealed class Backend : IDisposable
     public string Url { get; }
     public DapiService Dapi { get; }
     public SocialService Social { get; }
+    public GraphService Graph { get; } = new GraphService();
+    public GoogleService Google { get; } = new GoogleService();
+
+    /// <summary>The setting STAND_IN_HOSTS that sends the outside hosts the game calls here.</summary>
+    public string HostMap => $"https://graph.facebook.com={Url}graph;https://games.googleapis.com={Url}google;http://127.0.0.1={Url}local";
     public string DapiUrl => Url + "dapi";
     /// <summary>The path of every request received, in order, with when it came.</summary>
     public List<(string Path, DateTime At)> Requests { get; } = new();
@@ -28,6 +33,10 @@ public sealed class Backend : IDisposable
         routes["dapi"] = request => new Reply(200, Dapi.Handle(request));
         routes["social"] = Social.Handle;
         routes["viral"] = Social.AcceptViral;
+        routes["graph"] = Graph.Handle;
+        routes["google"] = Google.SignIn;
+        routes["local"] = Google.Profile;
+        Dapi.NetworkUserOfToken = (snid, token) => snid == 1 ? Graph.UserOfToken(token) : snid == 21 ? Google.PlayerOfToken(token) : null;
         listener.Prefixes.Add(Url);
     }
 

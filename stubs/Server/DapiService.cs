@@ -89,6 +89,9 @@ public sealed class DapiService
             return playerIds.TryGetValue(zid, out var playerId) ? playerId : null;
     }
 
+    /// <summary>The network user a network's token belongs to (sessions of Facebook and Google carry those).</summary>
+    public Func<int, string, string> NetworkUserOfToken { get; set; }
+
     /// <summary>Every tracking call received, in order, with its arguments.</summary>
     public List<(string Method, JsonObject Arguments)> Tracked { get; } = new();
     /// <summary>Every goal logged, with the player and the call's arguments.</summary>
@@ -140,8 +143,13 @@ public sealed class DapiService
         if (token == null || token["u"] == null)
             return null;
         long zid = (long)token["u"];
-        var secret = token["s"] is JsonObject fb ? fb["access_token"] : token["s"];
-        if (!tokens.TryGetValue(zid, out var expected) || secret == null || (string)secret != expected)
+        int snid = token["n"] == null ? 0 : (int)token["n"];
+        var secret = (string)(token["s"] is JsonObject fb ? fb["access_token"] : token["s"]);
+        string networkUser = NetworkUserOfToken?.Invoke(snid, secret);
+        bool valid = networkUser != null
+            ? networkUsers.TryGetValue((snid, networkUser), out long owner) && owner == zid
+            : tokens.TryGetValue(zid, out var expected) && secret == expected;
+        if (!valid)
             error = "Invalid session token";
         return zid;
     }

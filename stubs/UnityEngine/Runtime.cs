@@ -50,6 +50,8 @@ namespace UnityEngine
 
 	public static class Application
 	{
+		public static bool isEditor { get { return false; } }
+
 		/// <summary>The folder the setting UNITY_PERSISTENT_DATA_PATH names, else one under the user's local data folder.</summary>
 		public static string persistentDataPath
 		{

@@ -12,6 +12,7 @@ namespace CYRINO.Dravalin
 		public static DRAVALINClientID ClientId = DRAVALINClientID.AndroidPhone;
 		public static string GameSkuVersion;
 		public static string BundleId;
+		public static string FacebookAppId;
 		public static string Platform = "android";
 		public static string HasOffersAdvertisementId;
 		public static string HasOffersConversionKey;

@@ -67,6 +67,8 @@ namespace CYRINO.Dravalin
 		{
 			ZLiveAppId = appId;
 			channels[ZDKSNID.LTWithFriends] = new LTMiSocialWFN();
+			channels[ZDKSNID.Facebook] = new LTMiSocialFacebook();
+			channels[ZDKSNID.GooglePlay] = new LTMiSocialGooglePlay();
 		}
 
 		public static void Pause(bool pause)

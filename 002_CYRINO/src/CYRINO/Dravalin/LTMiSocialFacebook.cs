@@ -200,15 +200,19 @@ namespace CYRINO.Dravalin
 		#region Extern
 		private static void _AddPermissions(string perms, string loginbehavior, string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_AddPermissions", perms, loginbehavior, callbackKey);
 		}
 		private static void _ConnectToFacebook(bool allowLoginUI, string loginbehavior, string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_ConnectToFacebook", allowLoginUI, loginbehavior, callbackKey);
 		}
 		private static void _DisconnectFromFacebook(string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_DisconnectFromFacebook", callbackKey);
 		}
 		private static void _FacebookCheckSession(string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_FacebookCheckSession", callbackKey);
 		}
 		private static void _InviteFriends(string to, string title, string body, string callbackKey)
 		{
@@ -216,30 +220,37 @@ namespace CYRINO.Dravalin
 		}
 		private static void _SendRequestToFacebookFriends(string to, string title, string body, string data, string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_SendRequestToFacebookFriends", to, title, body, data, callbackKey);
 		}
 
 		private static void _SetAppId(string appId)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_SetAppId", appId);
 		}
 
 		private static void _SilentConnect(string loginbehavior, string callbackKey)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_SilentConnect", loginbehavior, callbackKey);
 		}
 
 		private static void _TestConnect(string callbackKey, int iTestUser, string sFBAppSecret)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_TestConnect", callbackKey, iTestUser, sFBAppSecret);
 		}
 
 		private static void _TrackEventActivatedApp()
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_TrackEventActivatedApp");
 		}
 
 		private static void _TrackEventCompletedTutorial(string tutorialId)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_TrackEventCompletedTutorial", tutorialId);
 		}
 
 		private static void _TrackEventPurchased(string contentId, string contentType, int count, string currency, double price)
 		{
+			new AndroidJavaClass("com.lv.supermaket.facebook.FacebookBridge").CallStatic("_TrackEventPurchased", contentId, contentType, count, currency, price);
 		}
 		#endregion
 		/*------------*/

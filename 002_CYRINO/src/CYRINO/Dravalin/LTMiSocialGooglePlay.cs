@@ -38,7 +38,7 @@ namespace CYRINO.Dravalin
 		
 		public LTMiSocialGooglePlay()
 		{
-			if (Preferences.GetInt(kDisableAutoLogin, 1) != 1)
+			if (Preferences.GetInt(kDisableAutoLogin, 0) != 1)
 			{
 				PlayGamesHelperObject.CreateObject();
 				authenticate = result => {
@@ -87,7 +87,7 @@ namespace CYRINO.Dravalin
 
 		public static bool CouldConnect()
 		{
-			string storedUserId = Preferences.GetString("gameCenterLoggedOutId", string.Empty);
+			string storedUserId = Preferences.GetString("googlePlayLoggedOutId", string.Empty);
 			return (Social.localUser != null && Social.localUser.authenticated && !staleConnection && Social.localUser.id == storedUserId);
 		}
 
@@ -275,6 +275,7 @@ namespace CYRINO.Dravalin
 
 		private void GetToken(Action<string> callback)
 		{
+			callback(PlayGamesPlatform.Instance.GetToken());
 		}
 
 		public void Logout(string callbackId)
