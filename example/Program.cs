@@ -17,6 +17,7 @@ public static class Program
             { "clientId", (int)DRAVALINClientID.AndroidPhone },
         };
         SVZRuntime.Current["WebViralURL"] = backend.Url + "viral";
+        LTConstants.GuildsUrlV2 = backend.GuildsUrl;
         Environment.SetEnvironmentVariable("STAND_IN_HOSTS", backend.HostMap);
         new GameObject(UnityMessageReceiver.GAME_OBJECT).AddComponent<UnityMessageReceiver>();
         var startup = new GameObject("Startup");

@@ -18,6 +18,8 @@ public sealed class Backend : IDisposable
     public SocialService Social { get; }
     public GraphService Graph { get; } = new GraphService();
     public GoogleService Google { get; } = new GoogleService();
+    public GuildService Guilds { get; }
+    public string GuildsUrl => Url + "guilds";
 
     /// <summary>The setting STAND_IN_HOSTS that sends the outside hosts the game calls here.</summary>
     public string HostMap => $"https://graph.facebook.com={Url}graph;https://games.googleapis.com={Url}google;http://127.0.0.1={Url}local";
@@ -33,6 +35,8 @@ public sealed class Backend : IDisposable
         routes["dapi"] = request => new Reply(200, Dapi.Handle(request));
         routes["social"] = Social.Handle;
         routes["viral"] = Social.AcceptViral;
+        Guilds = new GuildService(Dapi);
+        routes["guilds"] = Guilds.Handle;
         routes["graph"] = Graph.Handle;
         routes["google"] = Google.SignIn;
         routes["local"] = Google.Profile;

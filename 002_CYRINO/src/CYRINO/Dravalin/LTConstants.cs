@@ -13,6 +13,7 @@ namespace CYRINO.Dravalin
 		public static string GameSkuVersion;
 		public static string BundleId;
 		public static string FacebookAppId;
+		public static string GuildsUrlV2;
 		public static string Platform = "android";
 		public static string HasOffersAdvertisementId;
 		public static string HasOffersConversionKey;
