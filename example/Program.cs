@@ -18,11 +18,15 @@ public static class Program
         };
         SVZRuntime.Current["WebViralURL"] = backend.Url + "viral";
         LTConstants.GuildsUrlV2 = backend.GuildsUrl;
+        LTConstants.StorageUrl = backend.StorageUrl;
         Environment.SetEnvironmentVariable("STAND_IN_HOSTS", backend.HostMap);
         new GameObject(UnityMessageReceiver.GAME_OBJECT).AddComponent<UnityMessageReceiver>();
         var startup = new GameObject("Startup");
         startup.AddComponent<SVZDKInitializer>();
         startup.AddComponent<SVLTAuthInitializer>();
+        startup.AddComponent<MobileStorageManager>();
+        startup.AddComponent<CrittercismInit>();
+        startup.AddComponent<CrittercismStartupComponent>();
         return startup;
     }
 

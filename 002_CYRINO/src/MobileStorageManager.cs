@@ -626,7 +626,7 @@ public class MobileStorageManager : MonoBehaviour
 		private void InitRequest()
 		{
 			var zid = isMultipleGetOp ? "/users/get" : ("/user/" + TargetZids[0]);
-			var url = string.Format("{0}/{1}/{2}/{3}/{4}{5}", manager.StorageUrl, manager.AppId, BlobType, BlobName, zid, _optionalUrl);
+			var url = string.Format("{0}/{1}/{2}/{3}{4}{5}", manager.StorageUrl, manager.AppId, BlobType, BlobName, zid, _optionalUrl);
 			_httpRequest = new HTTP.Request("get", url); //Actual type set right before sending in SetupRequest
 
 			if (RequiresPayload)

@@ -20,6 +20,8 @@ public sealed class Backend : IDisposable
     public GoogleService Google { get; } = new GoogleService();
     public GuildService Guilds { get; }
     public string GuildsUrl => Url + "guilds";
+    public StorageService Storage { get; }
+    public string StorageUrl => Url + "storage";
 
     /// <summary>The setting STAND_IN_HOSTS that sends the outside hosts the game calls here.</summary>
     public string HostMap => $"https://graph.facebook.com={Url}graph;https://games.googleapis.com={Url}google;http://127.0.0.1={Url}local";
@@ -37,6 +39,8 @@ public sealed class Backend : IDisposable
         routes["viral"] = Social.AcceptViral;
         Guilds = new GuildService(Dapi);
         routes["guilds"] = Guilds.Handle;
+        Storage = new StorageService(Dapi);
+        routes["storage"] = Storage.Handle;
         routes["graph"] = Graph.Handle;
         routes["google"] = Google.SignIn;
         routes["local"] = Google.Profile;

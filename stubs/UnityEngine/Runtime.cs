@@ -48,6 +48,11 @@ namespace UnityEngine
 		}
 	}
 
+	public static class SystemInfo
+	{
+		public static string operatingSystem { get { return Environment.OSVersion.VersionString; } }
+	}
+
 	public static class Application
 	{
 		public static bool isEditor { get { return false; } }

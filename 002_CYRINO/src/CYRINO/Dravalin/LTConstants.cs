@@ -14,6 +14,7 @@ namespace CYRINO.Dravalin
 		public static string BundleId;
 		public static string FacebookAppId;
 		public static string GuildsUrlV2;
+		public static string StorageUrl;
 		public static string Platform = "android";
 		public static string HasOffersAdvertisementId;
 		public static string HasOffersConversionKey;
@@ -22,5 +23,13 @@ namespace CYRINO.Dravalin
 	public static class LTDebug
 	{
 		public static bool showDebugMessages;
+
+		/// <summary>
+		/// A line for the game's log service, under its category.
+		/// </summary>
+		public static void SplunkLogSampled(string message, string category, string detail)
+		{
+			UnityEngine.Debug.Log(string.Format("[{0}] {1} ({2})", category, message, detail));
+		}
 	}
 }
