@@ -3,7 +3,8 @@ using CYRINO.Dravalin;
 using UnityEngine;
 
 /// <summary>
-/// Start-up step that brings up the toolkit with DRAVALINComponent.DRAVALINConfig.
+/// Start-up step that brings up the toolkit with DRAVALINComponent.DRAVALINConfig, and the Play
+/// Games SDK before the first scene.
 /// </summary>
 public class SVZDKInitializer : MonoBehaviour
 {
@@ -15,6 +16,7 @@ public class SVZDKInitializer : MonoBehaviour
 	private IEnumerator StartupInitializer()
 	{
 		DRAVALINComponent.Initialize();
+		PlayGameAPI.Init(null, null);
 		yield break;
 	}
 }

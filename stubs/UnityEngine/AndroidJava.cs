@@ -43,11 +43,14 @@ namespace UnityEngine
 			return value;
 		}
 
+		/// <summary>The overload whose parameters take the arguments as they are, else the first of that name and length.</summary>
 		private object Invoke(string methodName, BindingFlags kind, object target, object[] args)
 		{
 			var plain = Unwrap(args);
-			var method = type.GetMethods(BindingFlags.Public | kind)
-				.FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == plain.Length);
+			var candidates = type.GetMethods(BindingFlags.Public | kind)
+				.Where(m => m.Name == methodName && m.GetParameters().Length == plain.Length).ToList();
+			var method = candidates.FirstOrDefault(m => m.GetParameters().Select((p, i) => plain[i] == null || p.ParameterType.IsInstanceOfType(plain[i])).All(ok => ok))
+				?? candidates.FirstOrDefault();
 			if (method == null)
 				throw new AndroidJavaException("java.lang.NoSuchMethodError: " + type.FullName + "." + methodName);
 			var ps = method.GetParameters();
