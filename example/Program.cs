@@ -24,6 +24,7 @@ public static class Program
         var startup = new GameObject("Startup");
         startup.AddComponent<SVZDKInitializer>();
         startup.AddComponent<SVLTAuthInitializer>();
+        startup.AddComponent<SVLocalizationInitializer>();
         startup.AddComponent<MobileStorageManager>();
         startup.AddComponent<CrittercismInit>();
         startup.AddComponent<CrittercismStartupComponent>();

@@ -15,6 +15,7 @@ namespace CYRINO.Dravalin
 		public static string FacebookAppId;
 		public static string GuildsUrlV2;
 		public static string StorageUrl;
+		public static string LocaleCode;
 		public static string Platform = "android";
 		public static string HasOffersAdvertisementId;
 		public static string HasOffersConversionKey;

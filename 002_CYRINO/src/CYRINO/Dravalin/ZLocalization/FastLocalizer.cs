@@ -449,7 +449,7 @@ namespace CYRINO.Dravalin.ZLocalization
 
             if (Exists(bundleName, stringKey))
             {
-                attributes = _stringPackage.GetBundle(bundleName).defaultAttributes[stringKey];
+                _stringPackage.GetBundle(bundleName).defaultAttributes.TryGetValue(stringKey, out attributes);
             }
 
             return attributes;
@@ -696,7 +696,7 @@ namespace CYRINO.Dravalin.ZLocalization
             return Translate(pkg, key, replacements);
         }
 
-        public ILocalizerToken TK(string pkg, string key, string attributes = null, int count = -1)
+        public ILocalizerToken TK(string pkg, string key, string attributes = null, int count = kNoCount)
         {
             return CreateToken(pkg, key, attributes, count);
         }

@@ -15,15 +15,16 @@ namespace CYRINO.Dravalin.ZLocalization {
     ILocalizerToken CreateName(string name, string gender = null);
     ILocalizerToken CreateSilent(string gender = null);
     /// <summary>
-    /// count defaults to -1 when none is passed, which keeps it apart from an explicit count of 0.
+    /// count defaults to FastLocalizer.kNoCount (int.MinValue) when none is passed, which keeps it
+    /// apart from any explicit count, 0 and -1 included.
     /// </summary>
-    ILocalizerToken CreateToken(string pkg, string key, string attributes = null, int count = -1);
+    ILocalizerToken CreateToken(string pkg, string key, string attributes = null, int count = int.MinValue);
     bool Exists(string pkg, string key);
     string GetOriginalString(string pkg, string key);
     object GetStringAttributes(string pkg, string key);
     bool IsObject(string pkg, string key);
     string T(string pkg, string key, Dictionary<string, object> replacements = null);
-    ILocalizerToken TK(string pkg, string key, string attributes = null, int count = -1);
+    ILocalizerToken TK(string pkg, string key, string attributes = null, int count = int.MinValue);
     ILocalizerToken TN(string name, string gender = null);
     string Translate(string pkg, string key, Dictionary<string, object> replacements = null);
     string Truncate(string str, int limit, int modRange);
@@ -49,7 +50,7 @@ namespace CYRINO.Dravalin.ZLocalization {
     /// <summary>
     /// attributes defaults to an empty string here but to null in ILocalizer.CreateToken and TK.
     /// </summary>
-    object token(string key, string attributes = "", int count = -1);
+    object token(string key, string attributes = "", int count = int.MinValue);
 
     string prefix { get; set; }
     string separator { get; set; }

@@ -56,7 +56,7 @@ namespace CYRINO.Dravalin.ZLocalization.Command
 				// Data that is not already a StringPackage is deserialized first.
 				if (stringPackage == null)
 				{
-					ISerializer serializer = SerializerFactory.NewSerializer(null);
+					IStringPackageSerializer serializer = SerializerFactory.NewSerializer(null);
 					stringPackage = serializer.Deserialize(stringData);
 				}
 
