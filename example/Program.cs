@@ -28,6 +28,16 @@ public static class Program
         startup.AddComponent<MobileStorageManager>();
         startup.AddComponent<CrittercismInit>();
         startup.AddComponent<CrittercismStartupComponent>();
+        startup.AddComponent<SVProtoDatabase>();
+        startup.AddComponent<SVPlayer>();
+        startup.AddComponent<SVLevelManager>();
+        startup.AddComponent<SVQuestManager>();
+        var farm = new GameObject("Farm");
+        var building = new GameObject("Building").AddComponent<SVBuilding>();
+        building.transform.parent = farm.transform;
+        // As the scene data sets the building's serialized field.
+        typeof(SVConstructableBuilding).GetField("_constructionPrefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(building, SVAssetManager.Load<GameObject>("Prefabs/ConstructionSite"));
         return startup;
     }
 

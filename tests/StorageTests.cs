@@ -204,7 +204,7 @@ public class StorageTests
         {
             Console.SetOut(console);
         }
-        Assert.Single(log.ToString().Split('\n'), l => l.Contains("[MemoryWarning] Player level NA"));
+        Assert.Single(log.ToString().Split('\n'), l => l.Contains("[MemoryWarning] Player level " + SVLevelManager.Instance.Level + ","));
         Assert.True(GC.CollectionCount(2) >= collections + 2);
     }
 }

@@ -24,6 +24,7 @@ using UnityEngine;
 [ProtoInclude(124, typeof(ProtoArtSwap))]
 [ProtoInclude(120, typeof(ProtoUIManagerData))]
 [ProtoInclude(110, typeof(ProtoInventoryItem))]
+[ProtoInclude(130, typeof(ProtoMarketItem))]
 public class ProtoData
 {
     public string id;

@@ -8,7 +8,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool started;
-		internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+		internal List<Coroutine> coroutines = new List<Coroutine>();
 
 		/// <summary>Runs the first step now, then one step a frame while the awaited value keeps it waiting.</summary>
 		public Coroutine StartCoroutine(IEnumerator routine)

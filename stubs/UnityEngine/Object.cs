@@ -17,6 +17,33 @@ namespace UnityEngine
 				Host.QueueDestroy(obj);
 		}
 
+		/// <summary>A copy of a game object with its transform's values and its components' fields; Awake runs on
+		/// the copied behaviours.</summary>
+		public static Object Instantiate(Object original)
+		{
+			var source = original as GameObject ?? (original as Component)?.gameObject;
+			var copy = new GameObject(source.name + "(Clone)");
+			copy.transform.parent = source.transform.parent;
+			copy.transform.position = source.transform.position;
+			copy.transform.localScale = source.transform.localScale;
+			foreach (var c in source.components)
+			{
+				if (c is Transform || c.destroyed)
+					continue;
+				var clone = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(c.GetType());
+				for (var t = c.GetType(); t != null; t = t.BaseType)
+					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						f.SetValue(clone, f.GetValue(c));
+				if (clone is MonoBehaviour behaviour)
+				{
+					behaviour.started = false;
+					behaviour.coroutines = new List<Coroutine>();
+				}
+				copy.Attach(clone);
+			}
+			return original is GameObject ? copy : (Object)copy.components.Find(c => c.GetType() == original.GetType());
+		}
+
 		public static void DontDestroyOnLoad(Object target)
 		{
 			// There is one scene and it is never unloaded, so everything survives.
@@ -70,9 +97,11 @@ namespace UnityEngine
 		{
 			this.name = name;
 			all.Add(this);
+			Attach(new Transform());
 		}
 
 		public GameObject gameObject { get { return this; } }
+		public Transform transform { get { return (Transform)components[0]; } }
 
 		public T AddComponent<T>() where T : Component
 		{
@@ -81,7 +110,11 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
-			var component = (Component)Activator.CreateInstance(type, true);
+			return Attach((Component)Activator.CreateInstance(type, true));
+		}
+
+		internal Component Attach(Component component)
+		{
 			component.gameObject = this;
 			component.name = name;
 			components.Add(component);
@@ -133,6 +166,7 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject { get; internal set; }
+		public Transform transform { get { return gameObject.transform; } }
 
 		public T GetComponent<T>() where T : class
 		{

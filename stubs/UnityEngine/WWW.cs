@@ -60,5 +60,11 @@ namespace UnityEngine
 		public void Dispose()
 		{
 		}
+
+		/// <summary>Decodes %xx escapes, and '+' as a space.</summary>
+		public static string UnEscapeURL(string s)
+		{
+			return Uri.UnescapeDataString(s.Replace('+', ' '));
+		}
 	}
 }

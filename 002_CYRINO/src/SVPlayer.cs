@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The player: their inventories by name, such as "currency".
+/// </summary>
+public class SVPlayer : MonoBehaviour
+{
+	public static SVPlayer Instance { get; private set; }
+
+	private readonly Dictionary<string, SVInventory> inventories = new Dictionary<string, SVInventory>();
+
+	private void Awake()
+	{
+		Instance = this;
+	}
+
+	public SVInventory GetInventory(string name)
+	{
+		SVInventory inventory;
+		if (!inventories.TryGetValue(name, out inventory))
+			inventories[name] = inventory = new SVInventory();
+		return inventory;
+	}
+}
+
+/// <summary>
+/// Counts per item.
+/// </summary>
+public class SVInventory
+{
+	private readonly Dictionary<string, int> counts = new Dictionary<string, int>();
+
+	public int GetCount(string itemId)
+	{
+		int count;
+		return counts.TryGetValue(itemId, out count) ? count : 0;
+	}
+
+	/// <summary>
+	/// Adds amount (negative to take away) to the item's count.
+	/// </summary>
+	public void Add(string itemId, int amount, string source, bool notify)
+	{
+		counts[itemId] = GetCount(itemId) + amount;
+	}
+}
