@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (not the engine itself): the frame loop that the host program drives.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -18,6 +19,7 @@ namespace UnityEngine
 		internal static void Unregister(MonoBehaviour behaviour)
 		{
 			behaviour.StopAllCoroutines();
+			behaviour.CancelInvoke();
 			behaviours.Remove(behaviour);
 		}
 
@@ -35,8 +37,13 @@ namespace UnityEngine
 				messages.Enqueue((objectName, methodName, message));
 		}
 
-		/// <summary>One frame: native messages, Start for new behaviours, Update, coroutines, then the objects
-		/// destroyed during the frame.</summary>
+		private static bool Live(MonoBehaviour b)
+		{
+			return !b.destroyed && b.awoken && b.enabled && b.gameObject.activeInHierarchy;
+		}
+
+		/// <summary>One frame: native messages, Start for new behaviours, Update, invokes, coroutines, then the
+		/// objects destroyed during the frame.</summary>
 		public static void Step()
 		{
 			Time.NextFrame();
@@ -50,19 +57,28 @@ namespace UnityEngine
 			{
 				var target = GameObject.Find(objectName);
 				if (target != null)
-					target.SendMessage(methodName, message);
+					target.SendMessage(methodName, message, SendMessageOptions.DontRequireReceiver);
 				else
 					Debug.LogWarning("SendMessage: no game object named " + objectName);
 			}
 			foreach (var b in behaviours.ToArray())
-				if (!b.destroyed && b.enabled && !b.started)
+				if (Live(b) && !b.started)
 				{
 					b.started = true;
 					b.Message("Start");
 				}
 			foreach (var b in behaviours.ToArray())
-				if (!b.destroyed && b.enabled && b.started)
+				if (Live(b) && b.started)
 					b.Message("Update");
+			foreach (var b in behaviours.ToArray())
+			{
+				foreach (var due in b.invokes.Where(i => i.At <= Time.time).ToList())
+				{
+					b.invokes.Remove(due);
+					if (!b.destroyed)
+						b.Message(due.Method);
+				}
+			}
 			foreach (var b in behaviours.ToArray())
 			{
 				foreach (var c in b.coroutines.ToArray())
@@ -70,11 +86,15 @@ namespace UnityEngine
 						c.Step();
 				b.coroutines.RemoveAll(c => c.done);
 			}
+			foreach (var b in behaviours.ToArray())
+				if (Live(b) && b.started)
+					b.Message("LateUpdate");
 			var destroying = toDestroy.ToArray();
 			toDestroy.Clear();
 			foreach (var o in destroying)
 				if (!o.destroyed)
 					o.DestroyNow();
+			Input.NextFrame();
 		}
 
 		/// <summary>Tells every behaviour that the application was paused or resumed.</summary>

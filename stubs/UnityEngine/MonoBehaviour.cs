@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (not the engine itself): behaviours and coroutines.
+// Stand-in for the Unity engine (not the engine itself): behaviours, coroutines and invokes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -7,8 +7,19 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
+		internal bool awoken;
 		internal bool started;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
+		internal List<(float At, string Method)> invokes = new List<(float, string)>();
+
+		/// <summary>Awake, then OnEnable; on an inactive object this waits until it is activated.</summary>
+		internal void Wake()
+		{
+			awoken = true;
+			Message("Awake");
+			if (!destroyed && enabled)
+				Message("OnEnable");
+		}
 
 		/// <summary>Runs the first step now, then one step a frame while the awaited value keeps it waiting.</summary>
 		public Coroutine StartCoroutine(IEnumerator routine)
@@ -24,6 +35,17 @@ namespace UnityEngine
 			foreach (var c in coroutines)
 				c.done = true;
 			coroutines.Clear();
+		}
+
+		/// <summary>Calls the method by name after time seconds of game time.</summary>
+		public void Invoke(string methodName, float time)
+		{
+			invokes.Add((Time.time + time, methodName));
+		}
+
+		public void CancelInvoke()
+		{
+			invokes.Clear();
 		}
 	}
 

@@ -1,47 +1,51 @@
 // Stand-in for the Unity engine (not the engine itself): objects, game objects and components.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
 {
+	public enum SendMessageOptions
+	{
+		RequireReceiver,
+		DontRequireReceiver
+	}
+
 	public class Object
 	{
 		internal bool destroyed;
 
-		public string name { get; set; }
+		public virtual string name { get; set; }
 
+		/// <summary>Destroyed at the end of the frame.</summary>
 		public static void Destroy(Object obj)
 		{
 			if (!ReferenceEquals(obj, null))
 				Host.QueueDestroy(obj);
 		}
 
-		/// <summary>A copy of a game object with its transform's values and its components' fields; Awake runs on
-		/// the copied behaviours.</summary>
+		public static void DestroyImmediate(Object obj)
+		{
+			if (!ReferenceEquals(obj, null) && !obj.destroyed)
+				obj.DestroyNow();
+		}
+
+		/// <summary>A copy of a game object and its children, with their components' fields; references to
+		/// objects inside the copied tree point into the copy. Awake runs on the copied behaviours.</summary>
 		public static Object Instantiate(Object original)
 		{
 			var source = original as GameObject ?? (original as Component)?.gameObject;
-			var copy = new GameObject(source.name + "(Clone)");
-			copy.transform.parent = source.transform.parent;
-			copy.transform.position = source.transform.position;
-			copy.transform.localScale = source.transform.localScale;
-			foreach (var c in source.components)
-			{
-				if (c is Transform || c.destroyed)
-					continue;
-				var clone = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(c.GetType());
-				for (var t = c.GetType(); t != null; t = t.BaseType)
-					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-						f.SetValue(clone, f.GetValue(c));
-				if (clone is MonoBehaviour behaviour)
-				{
-					behaviour.started = false;
-					behaviour.coroutines = new List<Coroutine>();
-				}
-				copy.Attach(clone);
-			}
-			return original is GameObject ? copy : (Object)copy.components.Find(c => c.GetType() == original.GetType());
+			if (source == null)
+				return original is ICloneable c ? (Object)c.Clone() : original;
+			var map = new Dictionary<object, object>();
+			var copy = source.CopyTree(map, source.transform.parent);
+			copy.name = source.name + "(Clone)";
+			foreach (var pair in map.ToList())
+				if (pair.Key is Component from)
+					((Component)pair.Value).CopyFields(from, map);
+			copy.WakeTree();
+			return (Object)map[original];
 		}
 
 		public static void DontDestroyOnLoad(Object target)
@@ -88,6 +92,7 @@ namespace UnityEngine
 	{
 		internal static readonly List<GameObject> all = new List<GameObject>();
 		internal readonly List<Component> components = new List<Component>();
+		private bool active = true;
 
 		public GameObject() : this("New Game Object")
 		{
@@ -102,6 +107,51 @@ namespace UnityEngine
 
 		public GameObject gameObject { get { return this; } }
 		public Transform transform { get { return (Transform)components[0]; } }
+		public bool isStatic { get; set; }
+		public bool activeSelf { get { return active; } }
+		public bool activeInHierarchy { get { return active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+
+		/// <summary>Awake, OnEnable and OnDisable follow the object's activity in the hierarchy.</summary>
+		public void SetActive(bool value)
+		{
+			if (active == value)
+				return;
+			var before = Tree().Select(g => g.activeInHierarchy).ToList();
+			active = value;
+			var tree = Tree();
+			for (int i = 0; i < tree.Count; i++)
+				if (before[i] != tree[i].activeInHierarchy)
+					tree[i].Activated(tree[i].activeInHierarchy);
+		}
+
+		private void Activated(bool nowActive)
+		{
+			foreach (var b in components.OfType<MonoBehaviour>().ToList())
+			{
+				if (b.destroyed || !b.enabled)
+					continue;
+				if (nowActive)
+				{
+					if (!b.awoken)
+						b.Wake();
+					else
+						b.Message("OnEnable");
+				}
+				else if (b.awoken)
+				{
+					b.Message("OnDisable");
+				}
+			}
+		}
+
+		/// <summary>This object and its descendants, parents first.</summary>
+		internal List<GameObject> Tree()
+		{
+			var list = new List<GameObject> { this };
+			foreach (var child in transform.children)
+				list.AddRange(child.gameObject.Tree());
+			return list;
+		}
 
 		public T AddComponent<T>() where T : Component
 		{
@@ -110,22 +160,18 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
-			return Attach((Component)Activator.CreateInstance(type, true));
+			var component = Attach((Component)Activator.CreateInstance(type, true));
+			if (component is MonoBehaviour behaviour && activeInHierarchy)
+				behaviour.Wake();
+			return component;
 		}
 
 		internal Component Attach(Component component)
 		{
 			component.gameObject = this;
-			component.name = name;
 			components.Add(component);
-			var behaviour = component as MonoBehaviour;
-			if (behaviour != null)
-			{
+			if (component is MonoBehaviour behaviour)
 				Host.Register(behaviour);
-				behaviour.Message("Awake");
-				if (!behaviour.destroyed)
-					behaviour.Message("OnEnable");
-			}
 			return component;
 		}
 
@@ -137,27 +183,97 @@ namespace UnityEngine
 			return null;
 		}
 
+		public T[] GetComponents<T>() where T : class
+		{
+			return components.Where(c => !c.destroyed).OfType<T>().ToArray();
+		}
+
+		public T GetComponentInChildren<T>() where T : class
+		{
+			return GetComponentsInChildren<T>().FirstOrDefault();
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class
+		{
+			return Tree().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
+		}
+
 		public static GameObject Find(string name)
 		{
 			foreach (var go in all)
-				if (!go.destroyed && go.name == name)
+				if (!go.destroyed && go.name == name && go.activeInHierarchy)
 					return go;
 			return null;
 		}
 
 		/// <summary>Calls the method on every component that has it, with value as its argument when it takes one.</summary>
-		public void SendMessage(string methodName, object value)
+		public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
+			bool received = false;
 			foreach (var c in components.ToArray())
-				if (!c.destroyed)
-					c.Message(methodName, value);
+				if (!c.destroyed && (!(c is Behaviour b) || b.enabled))
+					received |= c.Message(methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
+		public void SendMessage(string methodName, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (var c in components.ToArray())
+				if (!c.destroyed && (!(c is Behaviour b) || b.enabled))
+					received |= c.Message(methodName);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
+		/// <summary>SendMessage to this object and every active descendant.</summary>
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			foreach (var g in Tree().Where(g => g.activeInHierarchy))
+				g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+		}
+
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
+		{
+			foreach (var g in Tree().Where(g => g.activeInHierarchy))
+				g.SendMessage(methodName, SendMessageOptions.DontRequireReceiver);
+		}
+
+		internal GameObject CopyTree(Dictionary<object, object> map, Transform parent)
+		{
+			var copy = new GameObject(name) { active = active, isStatic = isStatic };
+			map[this] = copy;
+			map[transform] = copy.transform;
+			copy.transform.SetParent(parent);
+			copy.transform.localPosition = transform.localPosition;
+			copy.transform.localRotation = transform.localRotation;
+			copy.transform.localScale = transform.localScale;
+			foreach (var c in components.Skip(1).Where(c => !c.destroyed))
+				map[c] = copy.Attach((Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(c.GetType()));
+			foreach (var child in transform.children.ToList())
+				child.gameObject.CopyTree(map, copy.transform);
+			return copy;
+		}
+
+		internal void WakeTree()
+		{
+			foreach (var g in Tree().Where(g => g.activeInHierarchy))
+				foreach (var b in g.components.OfType<MonoBehaviour>().ToList())
+					if (b.enabled && !b.awoken)
+						b.Wake();
 		}
 
 		internal override void DestroyNow()
 		{
-			foreach (var c in components.ToArray())
+			var own = transform;
+			foreach (var child in own.children.ToList())
+				child.gameObject.DestroyNow();
+			foreach (var c in components.Skip(1).ToArray())
 				if (!c.destroyed)
 					c.DestroyNow();
+			own.SetParent(null);
+			own.destroyed = true;
 			base.DestroyNow();
 			all.Remove(this);
 		}
@@ -167,21 +283,42 @@ namespace UnityEngine
 	{
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
+		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
-		public T GetComponent<T>() where T : class
-		{
-			return gameObject.GetComponent<T>();
-		}
+		public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
+		public T[] GetComponents<T>() where T : class { return gameObject.GetComponents<T>(); }
+		public T GetComponentInChildren<T>() where T : class { return gameObject.GetComponentInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+		public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.SendMessage(methodName, value, options); }
+		public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, options); }
+		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options = SendMessageOptions.RequireReceiver) { gameObject.BroadcastMessage(methodName, parameter, options); }
+		public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, options); }
 
 		internal override void DestroyNow()
 		{
 			if (this is MonoBehaviour behaviour)
 			{
-				behaviour.Message("OnDestroy");
+				if (behaviour.awoken)
+					behaviour.Message("OnDestroy");
 				Host.Unregister(behaviour);
 			}
 			base.DestroyNow();
 			gameObject.components.Remove(this);
+		}
+
+		/// <summary>Copies every field of the original, pointing references to copied objects at their copies.</summary>
+		internal virtual void CopyFields(Component from, Dictionary<object, object> map)
+		{
+			for (var t = GetType(); t != null && t != typeof(Component); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.DeclaringType.Assembly == typeof(Component).Assembly)
+						continue;
+					object value = f.GetValue(from);
+					f.SetValue(this, value != null && map.TryGetValue(value, out var mapped) ? mapped : value);
+				}
+			if (this is Behaviour self)
+				self.enabled = ((Behaviour)from).enabled;
 		}
 
 		private static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
@@ -219,6 +356,53 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
+		private bool isEnabled = true;
+
+		/// <summary>OnEnable and OnDisable run when it changes on an active object.</summary>
+		public bool enabled
+		{
+			get { return isEnabled; }
+			set
+			{
+				if (isEnabled == value)
+					return;
+				isEnabled = value;
+				if (this is MonoBehaviour b && gameObject != null && gameObject.activeInHierarchy)
+				{
+					if (!b.awoken && value)
+						b.Wake();
+					else if (b.awoken)
+						b.Message(value ? "OnEnable" : "OnDisable");
+				}
+			}
+		}
+	}
+
+	public sealed class Collider : Component
+	{
 		public bool enabled { get; set; } = true;
 	}
+
+	public sealed class Light : Behaviour
+	{
+		public Color color { get; set; } = Color.white;
+	}
+
+	/// <summary>Plays clips by name; nothing is drawn, so a clip plays instantly.</summary>
+	public sealed class Animation : Behaviour
+	{
+		public string lastPlayed { get; private set; }
+
+		public bool Play(string animation)
+		{
+			lastPlayed = animation;
+			return true;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type requiredComponent) { } }
 }

@@ -56,6 +56,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static bool isEditor { get { return false; } }
+		public static bool isPlaying { get { return true; } }
 
 		/// <summary>The folder the setting UNITY_PERSISTENT_DATA_PATH names, else one under the user's local data folder.</summary>
 		public static string persistentDataPath
