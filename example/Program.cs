@@ -32,6 +32,7 @@ public static class Program
         startup.AddComponent<SVPlayer>();
         startup.AddComponent<SVLevelManager>();
         startup.AddComponent<SVQuestManager>();
+        BuildUi();
         var farm = new GameObject("Farm");
         var building = new GameObject("Building").AddComponent<SVBuilding>();
         building.transform.parent = farm.transform;
@@ -39,6 +40,57 @@ public static class Program
         typeof(SVConstructableBuilding).GetField("_constructionPrefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(building, SVAssetManager.Load<GameObject>("Prefabs/ConstructionSite"));
         return startup;
+    }
+
+    /// <summary>The map camera, then the UI root with its camera, the HUD with a readout per currency, the
+    /// loading cover and the UI managers. Art is blank placeholders.</summary>
+    private static void BuildUi()
+    {
+        var mainCamera = new GameObject("Main Camera");
+        mainCamera.AddComponent<Camera>();
+        mainCamera.AddComponent<SVRtsCameraController>();
+
+        var uiRoot = new GameObject("UI Root");
+        var root = uiRoot.AddComponent<UIRoot>();
+        var ui = uiRoot.AddComponent<SVUIManager>();
+        uiRoot.AddComponent<SVFlyOffTextManager>();
+        uiRoot.AddComponent<SVParticleEffectManager>();
+        var hudCamera = Child(uiRoot, "Camera");
+        ui.HudCamera = hudCamera.AddComponent<Camera>();
+        hudCamera.AddComponent<UIOrthoCamera>();
+
+        var hud = Child(hudCamera, "HUD").AddComponent<JZHud>();
+        hud.ResourceDisplays = new List<JZHudResourceDisplay>();
+        foreach (var currency in new[] { "coin", "xp", "key", "Event_Points" })
+        {
+            var go = Child(hud.gameObject, currency + " readout");
+            go.AddComponent<Collider>();
+            var display = go.AddComponent<JZHudResourceDisplay>();
+            display.ResourceName = currency;
+            display.DooberAnchor = Child(go, "DooberAnchor");
+            display.AmountLabel = Child(go, "Amount").AddComponent<UILabel>();
+            display.PlusIcon = Child(go, "Plus");
+            display.FXObject = Child(go, "FX");
+            display.FXObject.SetActive(false);
+            display.ShowMax = currency == "key";
+            display.AboveInventoryMaxColor = Color.red;
+            hud.AddHudResourceDisplay(display);
+        }
+        ui.CurrentHud = hud;
+
+        root.yun = Child(uiRoot, "Cloud cover").AddComponent<Animation>();
+        root.yun.gameObject.SetActive(false);
+        root.loadingText = Child(uiRoot, "Loading text");
+        root.loadingText.SetActive(false);
+        root.ftueBg = Child(uiRoot, "Tutorial background");
+        root.ftueBg.SetActive(false);
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
     }
 
     /// <summary>Runs frames, about 60 a second, until done says so; false when time ran out.</summary>

@@ -44,4 +44,23 @@ public class SVInventory
 	{
 		counts[itemId] = GetCount(itemId) + amount;
 	}
+
+	public void Remove(string itemId, int amount, string source)
+	{
+		Add(itemId, -amount, source, false);
+	}
+
+	/// <summary>
+	/// The item's cap from the config data; int.MaxValue when it has none.
+	/// </summary>
+	public int GetMaxValue(string itemId)
+	{
+		var item = SVProtoDatabase.GetDataByTypeAndId<ProtoInventoryItem>(itemId);
+		return item == null || item.maxInventoryCount <= 0 ? int.MaxValue : item.maxInventoryCount;
+	}
+
+	public bool IsAboveInventoryCap(string itemId)
+	{
+		return GetCount(itemId) > GetMaxValue(itemId);
+	}
 }

@@ -306,7 +306,7 @@ public class TaskDoober : UnityEngine.MonoBehaviour
     {
         UnityEngine.Vector3 vector = UnityEngine.Vector3.zero;
         //Is connected to a HUD item.
-        SVHudResourceDisplay currentResourceDisplay = SVUIManager.Instance.CurrentHud.GetHudDisplayForResourceName(resourceType);
+        JZHudResourceDisplay currentResourceDisplay = SVUIManager.Instance.CurrentHud.GetHudDisplayForResourceName(resourceType);
         if (currentResourceDisplay != null)
         {
             if (currentResourceDisplay.DooberAnchor != null)

@@ -93,3 +93,27 @@ namespace UnityEngine
 		}
 	}
 }
+
+namespace UnityEngine
+{
+	public class Material
+	{
+		public Material(Material source)
+		{
+			if (source != null)
+			{
+				name = source.name;
+				color = source.color;
+			}
+		}
+
+		public string name { get; set; }
+		public Color color { get; set; } = Color.white;
+	}
+
+	public class Renderer : Component
+	{
+		public bool enabled { get; set; } = true;
+		public Material material { get; set; } = new Material(null);
+	}
+}
