@@ -47,6 +47,7 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Time.NextFrame();
+			Input.NextFrame();
 			(string, string, string)[] arrived;
 			lock (messages)
 			{
@@ -94,7 +95,6 @@ namespace UnityEngine
 			foreach (var o in destroying)
 				if (!o.destroyed)
 					o.DestroyNow();
-			Input.NextFrame();
 		}
 
 		/// <summary>Tells every behaviour that the application was paused or resumed.</summary>

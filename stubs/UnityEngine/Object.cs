@@ -158,9 +158,14 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
+		/// <summary>As the engine's serializer does, the component's serialized strings start empty, not null.</summary>
 		public Component AddComponent(Type type)
 		{
 			var component = Attach((Component)Activator.CreateInstance(type, true));
+			for (var t = type; t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (f.FieldType == typeof(string) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.GetValue(component) == null)
+						f.SetValue(component, string.Empty);
 			if (component is MonoBehaviour behaviour && activeInHierarchy)
 				behaviour.Wake();
 			return component;
@@ -306,19 +311,23 @@ namespace UnityEngine
 			gameObject.components.Remove(this);
 		}
 
-		/// <summary>Copies every field of the original, pointing references to copied objects at their copies.</summary>
-		internal virtual void CopyFields(Component from, Dictionary<object, object> map)
+		/// <summary>Copies every field of the original, pointing references to copied objects at their copies;
+		/// the engine's own bookkeeping starts afresh.</summary>
+		internal void CopyFields(Component from, Dictionary<object, object> map)
 		{
-			for (var t = GetType(); t != null && t != typeof(Component); t = t.BaseType)
+			for (var t = GetType(); t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.DeclaringType.Assembly == typeof(Component).Assembly)
-						continue;
 					object value = f.GetValue(from);
 					f.SetValue(this, value != null && map.TryGetValue(value, out var mapped) ? mapped : value);
 				}
 			if (this is Behaviour self)
-				self.enabled = ((Behaviour)from).enabled;
+				self.isEnabled = ((Behaviour)from).isEnabled;
+			if (this is MonoBehaviour behaviour)
+			{
+				behaviour.coroutines = new List<Coroutine>();
+				behaviour.invokes = new List<(float, string)>();
+			}
 		}
 
 		private static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
@@ -356,7 +365,7 @@ namespace UnityEngine
 
 	public class Behaviour : Component
 	{
-		private bool isEnabled = true;
+		internal bool isEnabled = true;
 
 		/// <summary>OnEnable and OnDisable run when it changes on an active object.</summary>
 		public bool enabled
