@@ -33,6 +33,7 @@ public static class Program
         startup.AddComponent<SVLevelManager>();
         startup.AddComponent<SVQuestManager>();
         BuildUi();
+        BuildScenery();
         var farm = new GameObject("Farm");
         var building = new GameObject("Building").AddComponent<SVBuilding>();
         building.transform.parent = farm.transform;
@@ -84,6 +85,38 @@ public static class Program
         root.loadingText.SetActive(false);
         root.ftueBg = Child(uiRoot, "Tutorial background");
         root.ftueBg.SetActive(false);
+    }
+
+    /// <summary>The debug server, and scenery whose child meshes combine into one: ground tiles, a
+    /// sorted path and an animated pond.</summary>
+    private static void BuildScenery()
+    {
+        new GameObject("Debug").AddComponent<SVDebugServer>();
+        var scenery = new GameObject("Scenery");
+        scenery.transform.position = new Vector3(10, 0, 0);
+        scenery.AddComponent<CombineChildren>();
+        var grass = new Material(Shader.Find("Unlit/Texture")) { name = "Grass" };
+        var water = new Material(Shader.Find("Unlit/Water")) { name = "Water", renderQueue = 2100 };
+        void Tile(string name, Vector3 at, Material material)
+        {
+            var tile = Child(scenery, name);
+            tile.transform.localPosition = at;
+            var mesh = new Mesh
+            {
+                name = name + " quad",
+                vertices = new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 1) },
+                colors = new[] { Color.white, Color.white, Color.white, Color.white },
+            };
+            mesh.SetTriangles(new[] { 0, 2, 1, 1, 2, 3 }, 0);
+            tile.AddComponent<MeshFilter>().sharedMesh = mesh;
+            tile.AddComponent<MeshRenderer>().sharedMaterial = material;
+        }
+        Tile("Ground 1", new Vector3(0, 0, 0), grass);
+        Tile("Ground 2", new Vector3(1, 0, 0), grass);
+        Tile("Path", new Vector3(2, 0, 0), grass);
+        scenery.transform.GetChild(2).gameObject.AddComponent<MaterialSortPush>().sortValue = 2050;
+        Tile("Pond", new Vector3(0, 0, 1), water);
+        scenery.transform.GetChild(3).gameObject.AddComponent<WaterAnimation>().UVAnimationRate = new Vector2(0.5f, 0);
     }
 
     private static GameObject Child(GameObject parent, string name)

@@ -1,9 +1,3 @@
-public enum ContinuousGesturePhase {
-	None,
-	Started,
-	Updated,
-	Ended
-}
 
 public abstract class ContinuousGesture : Gesture {
 	protected ContinuousGesture() {}

@@ -11,6 +11,7 @@ public abstract class ContinuousGestureRecognizer<T> : GestureRecognizer<T> wher
 		switch (target.State)
 		{
 		case GestureRecognitionState.Started:
+		case GestureRecognitionState.InProgress:
 			RaiseEvent(target);
 			break;
 		case GestureRecognitionState.Failed:

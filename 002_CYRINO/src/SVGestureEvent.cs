@@ -42,6 +42,7 @@ public enum GesturePhase
 public enum GestureRecognitionState
 {
 	Ready,
+	Possible = Ready,
 	Started,
 	InProgress,
 	Failed,
@@ -65,4 +66,13 @@ public enum HoverPhase
 	None,
 	Enter,
 	Exit
+}
+
+/// <summary>
+/// A gesture handed to the game's gesture listeners, with its phase.
+/// </summary>
+public class SVGestureEvent
+{
+	public Gesture Gesture;
+	public GesturePhase Phase;
 }

@@ -25,9 +25,31 @@ namespace UnityEngine
 		UpArrow = 273, DownArrow, RightArrow, LeftArrow
 	}
 
-	/// <summary>Keys pressed or released by the host count for the next frame.</summary>
+	public enum TouchPhase
+	{
+		Began,
+		Moved,
+		Stationary,
+		Ended,
+		Canceled
+	}
+
+	public struct Touch
+	{
+		public int fingerId;
+		public Vector2 position;
+		public TouchPhase phase;
+	}
+
+	/// <summary>Keys pressed or released by the host count for the next frame; touches are as the host last set them.</summary>
 	public static class Input
 	{
+		private static Touch[] touches = new Touch[0];
+
+		public static int touchCount { get { return touches.Length; } }
+		public static Touch GetTouch(int index) { return touches[index]; }
+		public static void SetTouches(params Touch[] current) { touches = current; }
+
 		private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> pendingDown = new HashSet<KeyCode>(), pendingUp = new HashSet<KeyCode>();
 
@@ -94,26 +116,3 @@ namespace UnityEngine
 	}
 }
 
-namespace UnityEngine
-{
-	public class Material
-	{
-		public Material(Material source)
-		{
-			if (source != null)
-			{
-				name = source.name;
-				color = source.color;
-			}
-		}
-
-		public string name { get; set; }
-		public Color color { get; set; } = Color.white;
-	}
-
-	public class Renderer : Component
-	{
-		public bool enabled { get; set; } = true;
-		public Material material { get; set; } = new Material(null);
-	}
-}
