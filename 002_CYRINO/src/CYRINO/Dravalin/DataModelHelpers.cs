@@ -30,6 +30,14 @@ namespace CYRINO.Dravalin
 		}
 
 		/// <summary>
+		/// The whole numbers of the map under key; empty when there is none.
+		/// </summary>
+		public static Dictionary<string, long> GetLongs(this Dictionary<string, object> dict, string key)
+		{
+			return (dict.GetDictionary(key) ?? new Dictionary<string, object>()).ToDictionary(c => c.Key, c => System.Convert.ToInt64(c.Value));
+		}
+
+		/// <summary>
 		/// The models loaded from the list under key; an entry that does not load is left out.
 		/// </summary>
 		public static List<T> GetModels<T>(this Dictionary<string, object> dict, string key) where T : ILoadJson, new()

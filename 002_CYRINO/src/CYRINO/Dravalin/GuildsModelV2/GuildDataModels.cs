@@ -120,7 +120,7 @@ namespace CYRINO.Dravalin.GuildsModelV2
 				return false;
 			var data = (Dictionary<string, object>)obj;
 			Members = data.GetModels<GuildMembershipDataModel>("members");
-			Currencies = (data.GetDictionary("currencies") ?? new Dictionary<string, object>()).ToDictionary(c => c.Key, c => Convert.ToInt64(c.Value));
+			Currencies = data.GetLongs("currencies");
 			return true;
 		}
 	}
@@ -134,7 +134,7 @@ namespace CYRINO.Dravalin.GuildsModelV2
 			var data = obj as Dictionary<string, object>;
 			if (data == null)
 				return false;
-			Currencies = (data.GetDictionary("currencies") ?? new Dictionary<string, object>()).ToDictionary(c => c.Key, c => Convert.ToInt64(c.Value));
+			Currencies = data.GetLongs("currencies");
 			return true;
 		}
 	}
