@@ -58,6 +58,8 @@ public static class Program
         uiRoot.AddComponent<SVParticleEffectManager>();
         var hudCamera = Child(uiRoot, "Camera");
         ui.HudCamera = hudCamera.AddComponent<Camera>();
+        // The UI root's scale fits the screen height into two units, so the UI camera sees one unit up and down.
+        ui.HudCamera.orthographicSize = 1;
         hudCamera.AddComponent<UIOrthoCamera>();
 
         var hud = Child(hudCamera, "HUD").AddComponent<JZHud>();
@@ -116,7 +118,11 @@ public static class Program
         Tile("Path", new Vector3(2, 0, 0), grass);
         scenery.transform.GetChild(2).gameObject.AddComponent<MaterialSortPush>().sortValue = 2050;
         Tile("Pond", new Vector3(0, 0, 1), water);
-        scenery.transform.GetChild(3).gameObject.AddComponent<WaterAnimation>().UVAnimationRate = new Vector2(0.5f, 0);
+        // As scene data does, the rate is set before the pond wakes.
+        var pond = scenery.transform.GetChild(3).gameObject;
+        pond.SetActive(false);
+        pond.AddComponent<WaterAnimation>().UVAnimationRate = new Vector2(0.5f, 0);
+        pond.SetActive(true);
     }
 
     private static GameObject Child(GameObject parent, string name)

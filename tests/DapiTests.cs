@@ -8,6 +8,7 @@ public class DapiTests
     public void AnImmediateCallIsAnsweredByTheBackend()
     {
         DapiResponse answer = null, unknown = null;
+        Game.Dapi.CallImmediate("experiment.exists", new Dictionary<string, object> { { "experimentName", "ftue_flow" } }, r => throw new InvalidOperationException("callback"));
         Game.Dapi.CallImmediate("experiment.exists", new Dictionary<string, object> { { "experimentName", "store_layout" } }, r => answer = r);
         Game.Dapi.CallImmediate("no.such.method", new Dictionary<string, object>(), r => unknown = r);
         Game.Frames(() => answer != null && unknown != null);

@@ -22,6 +22,7 @@ public class GraphicsTests
         _ = Game.Backend;
         var scenery = GameObject.Find("Scenery");
         var children = scenery.GetComponentsInChildren<MeshRenderer>().Where(r => r.gameObject != scenery).ToList();
+        Assert.All(children[3].GetComponent<MeshFilter>().sharedMesh.uv2, uv => Assert.Equal(0.5f, uv.x));
         string said = SVDebugServer.Instance.Run("combineChildren");
         Assert.NotNull(said);
 
@@ -61,8 +62,11 @@ public class GraphicsTests
         var second = Pond(0.75f);
         Assert.Equal("pond_animated", mesh.name);
         Assert.All(mesh.uv2, uv => Assert.Equal(0.25f, uv.x));
+        var bare = new GameObject("Bare pond").AddComponent<WaterAnimation>();
+        Assert.NotNull(bare.GetComponent<MeshFilter>());
         Object.Destroy(first);
         Object.Destroy(second);
+        Object.Destroy(bare.gameObject);
     }
 
     [Fact]

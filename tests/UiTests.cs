@@ -31,6 +31,8 @@ public class UiTests
         Assert.NotNull(root);
         Game.Frames(() => Mathf.Abs(root.transform.localScale.x - 2f / 720) < 1e-6f);
         Assert.Equal(720f / 1080, root.GetPixelSizeAdjustment(1080), 5);
+        var corner = SVUIManager.Instance.HudCamera.ViewportToWorldPoint(new Vector3(0, 1, 0));
+        Assert.Equal((-1280f / 720, 1f), (corner.x, corner.y));
         root.scalingStyle = UIRoot.Scaling.PixelPerfect;
         try
         {
@@ -199,10 +201,9 @@ public class UiTests
 
         var keys = hud.GetHudDisplayForResourceName("key");
         var currency = SVPlayer.Instance.GetInventory("currency");
-        currency.Add("key", 12 - currency.GetCount("key"), "test", false);
         try
         {
-            keys.SetDisplayAmount("key", 12, 12);
+            currency.Add("key", 12 - currency.GetCount("key"), "test", true);
             Game.Frames(() => keys.AmountLabel.text == "12/10");
             Assert.Equal(Color.red, keys.AmountLabel.color);
             Assert.False(keys.PlusIcon.activeSelf);
@@ -214,7 +215,19 @@ public class UiTests
         }
     }
 
-    private static SVContextMenu Menu(out GameObject prefab)
+    private static GameObject ItemPrefab()
+    {
+        var prefab = Child(null, "Item prefab");
+        var item = prefab.AddComponent<SVContextMenuItem>();
+        item.Sprite = Child(prefab, "Icon").AddComponent<UISprite>();
+        var label = Child(prefab, "Label");
+        label.AddComponent<UILabel>();
+        item.Label = label.AddComponent<SVLocLabel>();
+        item.Button = prefab.AddComponent<SVButtonCallDelegate>();
+        return prefab;
+    }
+
+    private static SVContextMenu Menu(GameObject prefab)
     {
         var host = Child(null, "Panel");
         var bounds = host.AddComponent<SVContextMenuBounds>();
@@ -222,14 +235,6 @@ public class UiTests
         bounds.UpperLeftLimit.position = new Vector3(-100, 100, 0);
         bounds.LowerRightLimit = Child(host, "LowerRight").transform;
         bounds.LowerRightLimit.position = new Vector3(100, -100, 0);
-
-        prefab = Child(null, "Item prefab");
-        var item = prefab.AddComponent<SVContextMenuItem>();
-        item.Sprite = Child(prefab, "Icon").AddComponent<UISprite>();
-        var label = Child(prefab, "Label");
-        label.AddComponent<UILabel>();
-        item.Label = label.AddComponent<SVLocLabel>();
-        item.Button = prefab.AddComponent<SVButtonCallDelegate>();
 
         var go = Child(host, "Menu");
         go.SetActive(false);
@@ -253,7 +258,9 @@ public class UiTests
     public void AContextMenuOpensTowardsTheFarEdgeAndClosesOnAClick()
     {
         _ = Game.Backend;
-        var menu = Menu(out var prefab);
+        var prefab = ItemPrefab();
+        Host.Step();
+        var menu = Menu(prefab);
         Assert.False(menu.gameObject.activeSelf);
         var harvest = menu.AddItem("icon_wheat", "quest_harvest_title");
         menu.AddItem("icon_egg", "tap_to_plant", 2);
@@ -275,6 +282,10 @@ public class UiTests
         Host.Step();
         Assert.Same(harvest, clicked);
         Assert.True(menu == null);
+        var second = Menu(prefab).AddItem("icon_egg", "tap_to_plant");
+        Assert.Equal("Tap\nto\u200Bplant", second.Label.GetComponent<UILabel>().text);
+        Assert.Equal(2, prefab.transform.childCount);
+        Object.Destroy(second.ContextMenu.transform.parent.gameObject);
         Object.Destroy(prefab);
     }
 
@@ -309,6 +320,10 @@ public class UiTests
         }
         Assert.Equal((coins + 5, 0, 1, "coin"), (currency.GetCount("coin"), parked.GetCount("coin"), finished, reached));
         Assert.Contains("+5 coins", SVFlyOffTextManager.Instance.Spawned);
+        var readout = SVUIManager.Instance.CurrentHud.GetHudDisplayForResourceName("coin");
+        Game.Frames(() => readout.Amount == coins + 5);
+        Assert.Null(GameObject.Find("Particles/Doober_Sparkle_01"));
+        Assert.Same(SVParticleEffectManager.Instance.GetPrefab("Doober_Sparkle_01"), SVParticleEffectManager.Instance.GetPrefab("Doober_Sparkle_01"));
     }
 
     [Fact]

@@ -38,11 +38,13 @@ public class SVInventory
 	}
 
 	/// <summary>
-	/// Adds amount (negative to take away) to the item's count.
+	/// Adds amount (negative to take away) to the item's count; with notify the HUD shows the new count.
 	/// </summary>
 	public void Add(string itemId, int amount, string source, bool notify)
 	{
 		counts[itemId] = GetCount(itemId) + amount;
+		if (notify)
+			SVUIManager.ShowAmount(itemId, GetCount(itemId), amount);
 	}
 
 	public void Remove(string itemId, int amount, string source)

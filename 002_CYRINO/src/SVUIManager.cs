@@ -18,6 +18,32 @@ public class SVUIManager : MonoBehaviour
 	private void Awake()
 	{
 		Instance = this;
+		SVDoober.DooberToHUDTweenComplete += OnDooberReachedHud;
+	}
+
+	private void OnDestroy()
+	{
+		SVDoober.DooberToHUDTweenComplete -= OnDooberReachedHud;
+	}
+
+	/// <summary>
+	/// A doober credited without notice has reached its readout, which now shows the currency count.
+	/// </summary>
+	private void OnDooberReachedHud(string itemId)
+	{
+		ShowAmount(itemId, SVPlayer.Instance.GetInventory("currency").GetCount(itemId), 0);
+	}
+
+	/// <summary>
+	/// The current HUD's readout for the item, if it has one, counts to the item's new total.
+	/// </summary>
+	public static void ShowAmount(string itemId, int total, int delta)
+	{
+		if (Instance == null || Instance.CurrentHud == null)
+			return;
+		JZHudResourceDisplay display = Instance.CurrentHud.GetHudDisplayForResourceName(itemId);
+		if (display != null)
+			display.SetDisplayAmount(itemId, total, delta);
 	}
 
 	/// <summary>

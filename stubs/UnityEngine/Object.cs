@@ -32,7 +32,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>A copy of a game object and its children, with their components' fields; references to
-		/// objects inside the copied tree point into the copy. Awake runs on the copied behaviours.</summary>
+		/// objects inside the copied tree, also in arrays and lists, point into the copy. Each copied child
+		/// has its own transform, and Awake runs on the copied behaviours.</summary>
 		public static Object Instantiate(Object original)
 		{
 			var source = original as GameObject ?? (original as Component)?.gameObject;
@@ -42,7 +43,7 @@ namespace UnityEngine
 			var copy = source.CopyTree(map, source.transform.parent);
 			copy.name = source.name + "(Clone)";
 			foreach (var pair in map.ToList())
-				if (pair.Key is Component from)
+				if (pair.Key is Component from && !(from is Transform))
 					((Component)pair.Value).CopyFields(from, map);
 			copy.WakeTree();
 			return (Object)map[original];
@@ -158,9 +159,13 @@ namespace UnityEngine
 			return (T)AddComponent(typeof(T));
 		}
 
-		/// <summary>As the engine's serializer does, the component's serialized strings start empty, not null.</summary>
+		/// <summary>As the engine's serializer does, the component's serialized strings start empty, not null.
+		/// The components it requires that the object lacks are added first.</summary>
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponents<Component>().All(c => !required.type.IsInstanceOfType(c)))
+					AddComponent(required.type);
 			var component = Attach((Component)Activator.CreateInstance(type, true));
 			for (var t = type; t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -311,16 +316,14 @@ namespace UnityEngine
 			gameObject.components.Remove(this);
 		}
 
-		/// <summary>Copies every field of the original, pointing references to copied objects at their copies;
-		/// the engine's own bookkeeping starts afresh.</summary>
+		/// <summary>Copies every field of the original but its event subscribers, pointing references to copied
+		/// objects at their copies; arrays and lists are copied too. The engine's own bookkeeping starts afresh.</summary>
 		internal void CopyFields(Component from, Dictionary<object, object> map)
 		{
 			for (var t = GetType(); t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					object value = f.GetValue(from);
-					f.SetValue(this, value != null && map.TryGetValue(value, out var mapped) ? mapped : value);
-				}
+					if (!typeof(Delegate).IsAssignableFrom(f.FieldType))
+						f.SetValue(this, Copied(f.GetValue(from), map));
 			if (this is Behaviour self)
 				self.isEnabled = ((Behaviour)from).isEnabled;
 			if (this is MonoBehaviour behaviour)
@@ -328,6 +331,27 @@ namespace UnityEngine
 				behaviour.coroutines = new List<Coroutine>();
 				behaviour.invokes = new List<(float, string)>();
 			}
+		}
+
+		private static object Copied(object value, Dictionary<object, object> map)
+		{
+			if (value != null && map.TryGetValue(value, out var mapped))
+				return mapped;
+			if (value is Array array)
+			{
+				var copy = (Array)array.Clone();
+				for (int i = 0; i < copy.Length; i++)
+					copy.SetValue(Copied(copy.GetValue(i), map), i);
+				return copy;
+			}
+			if (value is System.Collections.IList list && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))
+			{
+				var copy = (System.Collections.IList)Activator.CreateInstance(value.GetType());
+				foreach (var item in list)
+					copy.Add(Copied(item, map));
+				return copy;
+			}
+			return value;
 		}
 
 		private static readonly Dictionary<(Type, string, int), MethodInfo> messages = new Dictionary<(Type, string, int), MethodInfo>();
@@ -413,5 +437,5 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type requiredComponent) { } }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { internal readonly Type type; public RequireComponent(Type requiredComponent) { type = requiredComponent; } }
 }

@@ -88,16 +88,17 @@ namespace UnityEngine
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 
-		/// <summary>(0,0) is the bottom left of the view, (1,1) the top right; z is the distance in front.</summary>
+		/// <summary>(0,0) is the bottom left of the view, (1,1) the top right; z is the distance in front. The
+		/// view follows the camera's position and rotation, not its scale.</summary>
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
-			var local = transform.InverseTransformPoint(position);
+			var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
 			return new Vector3(local.x / (2 * orthographicSize * aspect) + 0.5f, local.y / (2 * orthographicSize) + 0.5f, local.z);
 		}
 
 		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{
-			return transform.TransformPoint(new Vector3((position.x - 0.5f) * 2 * orthographicSize * aspect, (position.y - 0.5f) * 2 * orthographicSize, position.z));
+			return transform.position + transform.rotation * new Vector3((position.x - 0.5f) * 2 * orthographicSize * aspect, (position.y - 0.5f) * 2 * orthographicSize, position.z);
 		}
 
 		internal override void DestroyNow()
