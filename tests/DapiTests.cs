@@ -90,6 +90,8 @@ public class DapiTests
         Assert.Equal(new[] { "first", "second", "temp" }, milestones);
         Assert.False(File.Exists(dapi.QueuedSaveStatsFilePath));
         Assert.False(File.Exists(dapi.QueuedTempSaveStatsFilePath));
+        var saved = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.json")));
+        Assert.Equal(("0", "0"), (saved["saveStatsTrackerKey"], saved["tempSaveStatsTrackerKey"]));
     }
 
     [Fact]

@@ -1,4 +1,7 @@
+using System.Text.Json.Nodes;
 using CYRINO.Dravalin;
+using CYRINO.Dravalin.ZLocalization;
+using CYRINO.Dravalin.ZLocalization.Command;
 using StandInServer;
 using Xunit;
 
@@ -31,6 +34,39 @@ public static class Game
     public static void Frames(Func<bool> done, double seconds = 20)
     {
         Assert.True(Program.RunFrames(done, seconds), "timed out");
+    }
+
+    /// <summary>The shipped string package of the locale with the tests' own strings (tests/Strings) added to its bundles.</summary>
+    public static string Strings(string locale)
+    {
+        var package = JsonNode.Parse(UnityEngine.Resources.Load<UnityEngine.TextAsset>("Strings/" + locale).text);
+        var added = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Strings", locale + ".json")));
+        void Merge(JsonObject into, JsonObject from)
+        {
+            foreach (var (key, value) in from.ToList())
+                if (into[key] is JsonObject inner && value is JsonObject more)
+                    Merge(inner, more);
+                else
+                    into[key] = value.DeepClone();
+        }
+        Merge((JsonObject)package, (JsonObject)added);
+        return package.ToJsonString();
+    }
+
+    /// <summary>Runs the body with the locale's test strings installed, then puts the game's localizer back.</summary>
+    public static void WithStrings(string locale, object overrides, Action<ILocalizer> body)
+    {
+        _ = Backend;
+        var game = ZLoc.instance;
+        try
+        {
+            body(new ConfigureLocalization().Execute(locale, Strings(locale), overrides));
+        }
+        finally
+        {
+            ZLoc.instance = game;
+            LTConstants.LocaleCode = game.LocaleCode;
+        }
     }
 
     /// <summary>Runs the body with the DAPI url pointed elsewhere, and puts it back.</summary>

@@ -61,10 +61,12 @@ public class GuildTests
             Assert.Equal(1, plain.MemberCount);
             var full = Ok<FullGuildDataModel>(cb => GuildsV2.Guild.GetWithFullInformation(guild, cb));
             Assert.Equal(new[] { "leader" }, Assert.Single(full.Members, m => m.PlayerId == Me).Roles);
+            Assert.Equal(guild, Ok<GuildDataModel>(cb => GuildsV2.Guild.Get(null, cb)).Id);
         });
         var gone = Call<GuildDataModel>(cb => GuildsV2.Guild.Get(id, cb));
         Assert.Equal(GuildsV2.Result.MethodFail, gone.Result);
         Assert.Equal(ResultCode.GUILD_NOT_FOUND, gone.ResponseCodeAsEnum);
+        Assert.Equal(ResultCode.PLAYER_NOT_IN_GUILD, Call<GuildDataModel>(cb => GuildsV2.Guild.Get(null, cb)).ResponseCodeAsEnum);
     }
 
     [Fact]
@@ -105,6 +107,8 @@ public class GuildTests
             string friend = "p-friend-" + Guid.NewGuid().ToString("N").Substring(0, 6);
             Assert.Equal(friend, Ok<GuildMembershipDataModel>(cb => GuildsV2.Members.AddPlayerToGuild(guild, friend, cb)).PlayerId);
             Ok<GuildMembersDataModel>(cb => GuildsV2.Members.AddRole(guild, friend, "officer", cb));
+            var noRole = Call<GuildMembersDataModel>(cb => GuildsV2.Members.AddRole(guild, friend, null, cb));
+            Assert.Equal((GuildsV2.Result.MethodFail, ResultCode.INVALID_PARAMETERS), (noRole.Result, noRole.ResponseCodeAsEnum));
             Assert.Equal(new[] { "member", "officer" }, Ok<GuildMembershipDataModel>(cb => GuildsV2.Members.GetPlayerData(guild, friend, cb)).Roles);
             Assert.Equal(friend, Assert.Single(Ok<GuildMembersDataModel>(cb => GuildsV2.Members.GetPlayersWithRole(guild, "officer", cb)).Members).PlayerId);
             Assert.Equal(2, Ok<GuildMembersDataModel>(cb => GuildsV2.Members.GetPlayersWithRoles(guild, new[] { "officer", "leader" }, cb)).Members.Count);
@@ -135,6 +139,11 @@ public class GuildTests
             Ok<GenericDataModel>(cb => GuildsV2.Pending.DeleteRequestOrInvite(guild, invited, cb));
             Assert.Empty(Ok<GuildPendingUsersDataModel>(cb => GuildsV2.Pending.Get(guild, null, null, null, cb)).Invites);
             Assert.Equal(ResultCode.PLAYER_WAS_NOT_INVITED_OR_REQUESTED, Call<GenericDataModel>(cb => GuildsV2.Pending.DeleteRequestOrInvite(guild, invited, cb)).ResponseCodeAsEnum);
+
+            var open = new GuildCreateParameters { Name = "Open " + invited, InviteStatus = GuildInviteStatus.OPEN, CreatorPlayerId = invited };
+            string other = Ok<CreatedObject<FullGuildDataModel>>(cb => GuildsV2.Guild.Create(open, cb)).Id;
+            Assert.Equal(ResultCode.PLAYER_ALREADY_IN_GUILD, Call<GuildMembersDataModel>(cb => GuildsV2.Pending.PostRequestOrInvite(other, Me, cb)).ResponseCodeAsEnum);
+            Call<GenericDataModel>(cb => GuildsV2.Guild.Delete(other, cb));
         });
     }
 
@@ -169,6 +178,8 @@ public class GuildTests
             Assert.Empty(Ok<GenericDataModel>(cb => GuildsV2.Player.Meta.Get(null, null, cb)).Data);
         });
         Assert.True(Ok<GenericDataModel>(cb => GuildsV2.Player.SystemBan(me, cb)).Data.GetOrDefault("systemBanned", false));
+        var banned = new GuildCreateParameters { Name = "Banned " + me };
+        Assert.Equal(ResultCode.PLAYER_IS_BANNED_FROM_CREATING, Call<CreatedObject<FullGuildDataModel>>(cb => GuildsV2.Guild.Create(banned, cb)).ResponseCodeAsEnum);
         Assert.False(Ok<GenericDataModel>(cb => GuildsV2.Player.SystemUnban(me, cb)).Data.GetOrDefault("systemBanned", true));
         Assert.Equal(ResultCode.PLAYER_NOT_FOUND, Call<PlayerDataModel>(cb => GuildsV2.Player.Get("nobody", cb)).ResponseCodeAsEnum);
     }

@@ -2,6 +2,7 @@ using CYRINO.Dravalin;
 using CYRINO.Dravalin.ZLocalization;
 using CYRINO.Dravalin.ZLocalization.Command;
 using CYRINO.Dravalin.ZLocalization.Conjugator;
+using CYRINO.Dravalin.ZLocalization.Serializer;
 using Xunit;
 
 public class LocalizationTests
@@ -12,23 +13,6 @@ public class LocalizationTests
         {
             _ = Game.Backend;
             return ZLoc.instance;
-        }
-    }
-
-    private static string Package(string locale) => UnityEngine.Resources.Load<UnityEngine.TextAsset>("Strings/" + locale).text;
-
-    /// <summary>Runs the body with another localizer installed, then puts the game's back.</summary>
-    private static void With(string locale, object overrides, Action<ILocalizer> body)
-    {
-        var game = English;
-        try
-        {
-            body(new ConfigureLocalization().Execute(locale, Package(locale), overrides));
-        }
-        finally
-        {
-            ZLoc.instance = game;
-            LTConstants.LocaleCode = game.LocaleCode;
         }
     }
 
@@ -51,6 +35,19 @@ public class LocalizationTests
     }
 
     [Fact]
+    public void EveryItemOfTheConfigDataIsNamedInEachShippedPackage()
+    {
+        var bytes = UnityEngine.Resources.Load<UnityEngine.TextAsset>("Config/ProtoDatabase").bytes;
+        var items = ProtoBuf.Serializer.Deserialize<ProtoDatabase>(new MemoryStream(bytes)).datas.Where(d => d.Value is ProtoInventoryItem).Select(d => d.Key).ToList();
+        Assert.Contains("wheat", items);
+        foreach (var locale in new[] { "en_US", "de_DE" })
+        {
+            var names = new JsonStringPackageSerializer().Deserialize(UnityEngine.Resources.Load<UnityEngine.TextAsset>("Strings/" + locale).text).GetBundle("Item").strings;
+            Assert.All(items, item => Assert.True(names.ContainsKey(item + "_name"), locale + " names no " + item));
+        }
+    }
+
+    [Fact]
     public void OverridesReplaceStringsOfKnownBundles()
     {
         var overrides = new Dictionary<string, Dictionary<string, string>>
@@ -58,7 +55,7 @@ public class LocalizationTests
             { "App", new Dictionary<string, string> { { "quest_harvest_title", "Reaping" } } },
             { "Nowhere", new Dictionary<string, string> { { "x", "y" } } },
         };
-        With("en_US", overrides, l =>
+        Game.WithStrings("en_US", overrides, l =>
         {
             Assert.Same(l, ZLoc.instance);
             Assert.Equal("Reaping", l.T("App", "quest_harvest_title"));
@@ -67,9 +64,8 @@ public class LocalizationTests
     }
 
     [Fact]
-    public void MessagesTakeReplacementsAndPickTheirVariation()
+    public void MessagesTakeReplacementsAndPickTheirVariation() => Game.WithStrings("en_US", null, l =>
     {
-        var l = English;
         Assert.Equal("Tap\nto\u200Bplant", l.T("App", "tap_to_plant"));
         Assert.Equal("Cy sent you a hat.", l.T("App", "gift_sent", With("player", "Cy", "thing", "a hat")));
         Assert.Equal("Ann sent you coins. Thank her!", l.T("App", "gift_sent", With("player", l.TN("Ann", "fem"), "thing", l.TK("Item", "coin_name", "", 2))));
@@ -80,12 +76,11 @@ public class LocalizationTests
         Assert.Equal("Welcome to Ann's farm.", l.T("App", "farm_of", With("owner", l.TN("Ann"))));
         Assert.Equal("[no_such_key]", l.T("App", "no_such_key"));
         Assert.Equal("some_key", l.T("NoSuchBundle", "some_key"));
-    }
+    });
 
     [Fact]
-    public void StringsAreQueriedByBundleAndKey()
+    public void StringsAreQueriedByBundleAndKey() => Game.WithStrings("en_US", null, l =>
     {
-        var l = English;
         Assert.True(l.Exists("Item", "barn_name"));
         Assert.False(l.Exists("Item", "silo_name"));
         Assert.True(l.IsObject("Item", "barn_name"));
@@ -94,7 +89,7 @@ public class LocalizationTests
         Assert.Equal("", l.GetOriginalString("Item", "silo_name"));
         Assert.Equal(true, ((Dictionary<string, object>)l.GetStringAttributes("Item", "barn_name"))["object"]);
         Assert.Null(l.GetStringAttributes("Item", "coin_name"));
-    }
+    });
 
     [Fact]
     public void TruncateBreaksAtTheLocalesWordBreak()
@@ -107,19 +102,19 @@ public class LocalizationTests
     }
 
     [Fact]
-    public void AContextWorksInItsBundle()
+    public void AContextWorksInItsBundle() => Game.WithStrings("en_US", null, l =>
     {
-        var app = English.Context("App");
+        var app = l.Context("App");
         app.prefix = "quest";
         app.suffix = "_title";
         Assert.Equal("Harvest time", app.get("harvest"));
         app.reset();
         Assert.Equal("Tap\nto\u200Bplant", app.get("tap_to_plant"));
-        var items = English.Context("Item");
-        Assert.Equal("+3 keys", English.T("App", "doober_positive", With("count", 3, "thing", items.pluralize("key_name", 3))));
-        Assert.Equal("+1 a coin", English.T("App", "doober_positive", With("count", 1, "thing", items.token("coin_name", "indefinite,singular"))));
-        Assert.Equal("Zoe sent you XP. Thank her!", English.T("App", "gift_sent", With("player", app.name("Zoe", "fem"), "thing", items.token("xp_name", "singular"))));
-    }
+        var items = l.Context("Item");
+        Assert.Equal("+3 keys", l.T("App", "doober_positive", With("count", 3, "thing", items.pluralize("key_name", 3))));
+        Assert.Equal("+1 a coin", l.T("App", "doober_positive", With("count", 1, "thing", items.token("coin_name", "indefinite,singular"))));
+        Assert.Equal("Zoe sent you XP. Thank her!", l.T("App", "gift_sent", With("player", app.name("Zoe", "fem"), "thing", items.token("xp_name", "singular"))));
+    });
 
     [Fact]
     public void EachConjugatorMergesTheArticleIntoTheWordBefore()
@@ -134,7 +129,7 @@ public class LocalizationTests
         Assert.Equal("do campo", Format("pt", "de", "o campo"));
         Assert.Null(ConjugatorFactory.NewConjugator(new LocaleInfo { Code = "en_US" }));
 
-        With("de_DE", null, l =>
+        Game.WithStrings("de_DE", null, l =>
         {
             Assert.Equal("Geh ins Haus", l.T("App", "go_to", With("place", l.TK("Item", "house_name"))));
             Assert.Equal("+5 Münzen", ZLoc.T2("App", "doober_positive", "count", 5, "thing", ZLoc.TK("Item", "coin_name", "", 5)));

@@ -138,7 +138,7 @@ public class PlayGameTests
             Game.Frames(() => invitation != null);
             var accepted = RoomEvents(e =>
             {
-                PlayGameAPI.RealGameAPI.startAcceptInvites(invitation, new Recorder());
+                PlayGameAPI.RealGameAPI.startAcceptInvites(inviter, new Recorder());
                 Game.Frames(() => e.Contains("start"));
             });
             Assert.Equal(invitation, removed);

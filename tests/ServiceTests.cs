@@ -68,6 +68,12 @@ public class ServiceTests
         Identity(cb => identities.RemovePlayerId(LTConstants.AppId, "player-x", false, cb));
         Assert.Empty(Identity(cb => identities.GetUserPlayerIdsInNetwork(new List<string> { other }, null, null, false, cb)).Data);
         Assert.Contains("player-x", Identity(cb => identities.RemovePlayerId(LTConstants.AppId, "player-x", false, cb)).Error);
+        (Dictionary<string, object> Data, string Error)? unreadable = null, beside = null;
+        identities.AssignPlayerIdToZid(LTConstants.AppId, "not-a-zid", "player-y", false, (data, error) => unreadable = (data, error));
+        identities.GetAllIdentitiesForZid(new List<string> { zid }, null, (data, error) => beside = (data, error));
+        Game.Frames(() => unreadable != null && beside != null);
+        Assert.Contains("not-a-zid", unreadable.Value.Error);
+        Assert.Null(beside.Value.Error);
 
         var removed = Identity(cb => identities.Disassociate(cb));
         Assert.Equal(new List<object> { 1L }, removed.Data["removed"]);

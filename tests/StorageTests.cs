@@ -105,6 +105,14 @@ public class StorageTests
         var both = Run((ok, err) => storage.GetMultipleIdBlobs(blob, new List<string> { Zid, "424242" }, ok, err));
         Assert.Equal(("mine", "theirs"), (Value(both, blob, Zid), Value(both, blob, "424242")));
         Assert.Equal("1", storage.GetCAS("424242", blob));
+
+        var users = new List<string> { Zid, "424242" };
+        Run((ok, err) => storage.CreateAppendBlob(blob, "hi", Zid, ok, err));
+        Run((ok, err) => storage.CreateAppendBlob(blob, "yo", "424242", ok, err));
+        var taken = Run((ok, err) => storage.GetMultipleIdAppendBlobs(blob, users, true, ok, err));
+        Assert.Equal(new List<object> { "yo" }, Value(taken, blob, "424242"));
+        var left = Run((ok, err) => storage.GetMultipleIdAppendBlobs(blob, users, false, ok, err));
+        Assert.All(users, zid => Assert.Empty((IList)Value(left, blob, zid)));
     }
 
     [Fact]
@@ -146,6 +154,7 @@ public class StorageTests
         IList crops = Assert.IsType<BlobSaveList>(copy["crops"]);
         Assert.Equal("corn", ((IDictionary)crops[2])["kind"]);
         Assert.Null(copy["gold"]);
+        Assert.Equal("{\"name\":\"Ann\",\"crops\":[1,2.5,{\"kind\":\"corn\"}],\"gold\":null}", CYRINO.Dravalin.ZMiniJSON.Json.Serialize(copy));
         ((List<object>)parsed["crops"]).Clear();
         Assert.Equal(3, crops.Count);
 

@@ -255,9 +255,8 @@ public class UiTests
     }
 
     [Fact]
-    public void AContextMenuOpensTowardsTheFarEdgeAndClosesOnAClick()
+    public void AContextMenuOpensTowardsTheFarEdgeAndClosesOnAClick() => Game.WithStrings("en_US", null, _ =>
     {
-        _ = Game.Backend;
         var prefab = ItemPrefab();
         Host.Step();
         var menu = Menu(prefab);
@@ -287,7 +286,7 @@ public class UiTests
         Assert.Equal(2, prefab.transform.childCount);
         Object.Destroy(second.ContextMenu.transform.parent.gameObject);
         Object.Destroy(prefab);
-    }
+    });
 
     [Fact]
     public void ADooberGrantsItsCurrencyOnReachingTheHud()

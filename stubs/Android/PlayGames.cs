@@ -111,14 +111,14 @@ namespace com.games.playgames
             Send(receiver, "OnInvitationReceived", 1, invitation.Item1, new Dictionary<string, string> { ["inviter"] = invitation.Item2 });
         }
 
-        /// <summary>Accepting takes the invitation out and joins the inviter's room.</summary>
-        public static void doAcceptInvites(string invitationId, string receiver)
+        /// <summary>Accepting the invitation of the inviter with this player id takes it out and joins the inviter's room.</summary>
+        public static void doAcceptInvites(string inviterId, string receiver)
         {
             LastReceiver = receiver;
-            int index = invitations.FindIndex(i => i.Id == invitationId);
+            int index = invitations.FindIndex(i => i.Inviter == inviterId);
             if (index < 0 || !signedIn)
             {
-                Send(receiver, signedIn ? "OnError" : "OnNoLogin", 0, "No invitation " + invitationId);
+                Send(receiver, signedIn ? "OnError" : "OnNoLogin", 0, "No invitation from " + inviterId);
                 return;
             }
             var invitation = invitations[index];

@@ -86,10 +86,10 @@ namespace CYRINO.Dravalin.ZMiniJSON
 				case ulong u: w.WriteNumberValue(u); break;
 				case IDictionary dict:
 					w.WriteStartObject();
-					foreach (DictionaryEntry entry in dict)
+					foreach (var key in dict.Keys)
 					{
-						w.WritePropertyName(Convert.ToString(entry.Key, CultureInfo.InvariantCulture));
-						Write(w, entry.Value);
+						w.WritePropertyName(Convert.ToString(key, CultureInfo.InvariantCulture));
+						Write(w, dict[key]);
 					}
 					w.WriteEndObject();
 					break;

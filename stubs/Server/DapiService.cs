@@ -127,9 +127,9 @@ public sealed class DapiService
                     var args = call["al"] as JsonObject ?? new JsonObject();
                     answers.Add(new JsonObject { ["data"] = Run(method, args, caller) });
                 }
-                catch (Failure f)
+                catch (Exception e)
                 {
-                    answers.Add(new JsonObject { ["error"] = f.Message, ["code"] = f.Code });
+                    answers.Add(new JsonObject { ["error"] = e.Message, ["code"] = (e as Failure)?.Code ?? "call.badArguments" });
                 }
             }
         }

@@ -72,6 +72,10 @@ public sealed class GuildService
             {
                 return Answer(f.Status, "fail", f.Code, f.Message, null);
             }
+            catch (Exception e)
+            {
+                return Answer(400, "fail", "INVALID_PARAMETERS", e.Message, null);
+            }
         }
     }
 
@@ -104,6 +108,8 @@ public sealed class GuildService
             return CreateGuild((JsonObject)payload, caller);
         if (first == "guild" && p.Length >= 2 && p[1] == "search")
             return ("SUCCESS", Search(p.Length > 2 ? payload as JsonArray : null, query));
+        if (first == "guild" && p.Length == 1 && method == "GET")
+            return GuildRoute(method, OwnGuild(caller), p.Skip(1).ToArray(), query, payload, caller);
         if (first == "guild")
             return GuildRoute(method, GuildOf(p[1]), p.Skip(2).ToArray(), query, payload, caller);
         if (first == "player")
@@ -113,6 +119,10 @@ public sealed class GuildService
 
     private Guild GuildOf(string id) =>
         guilds.TryGetValue(id, out var g) ? g : throw new Failure(404, "GUILD_NOT_FOUND", "No guild " + id);
+
+    /// <summary>The caller's guild, for a get that names none.</summary>
+    private Guild OwnGuild(string caller) =>
+        GuildOf((caller == null ? null : GuildIdOf(caller)) ?? throw new Failure(404, "PLAYER_NOT_IN_GUILD", caller + " is in no guild"));
 
     private Player PlayerOf(string id, bool create = false)
     {
@@ -137,6 +147,8 @@ public sealed class GuildService
         string creator = (string)parameters["creatorPlayerId"] ?? caller;
         if (creator != null && GuildIdOf(creator) != null)
             throw new Failure(409, "PLAYER_ALREADY_IN_GUILD", creator + " is in a guild");
+        if (creator != null && players.TryGetValue(creator, out var founder) && founder.SystemBanned)
+            throw new Failure(403, "PLAYER_IS_BANNED_FROM_CREATING", creator + " is banned from creating guilds");
         var guild = new Guild { Id = "g" + (++nextGuild), Name = name, InviteStatus = (string)parameters["inviteStatus"] ?? "OPEN" };
         guilds[guild.Id] = guild;
         if (creator != null)
@@ -346,6 +358,8 @@ public sealed class GuildService
         {
             if (g.InviteStatus == "OPEN")
             {
+                if (GuildIdOf(id) != null)
+                    throw new Failure(409, "PLAYER_ALREADY_IN_GUILD", id + " is in a guild");
                 g.Members[id] = new List<string> { (string)config["defaultRole"] };
                 return ("REQUEST_JOIN_OPEN_GUILD_SUCCEEDED", new JsonObject { ["members"] = Members(g, g.Members.Keys) });
             }

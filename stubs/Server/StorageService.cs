@@ -36,10 +36,11 @@ public sealed class StorageService
             return Status(BlobFailure);
         var payload = (JsonNode.Parse(Backend.Body(request) is { Length: > 0 } body ? body : "null") as JsonObject)?["payload"] as JsonObject ?? new JsonObject();
         string app = p[1], type = p[2], name = p[3];
+        bool deleteOnGet = request.QueryString["delete-on-get"] == "true";
         lock (gate)
         {
             if (p[4] == "users" && p[5] == "get" && request.HttpMethod == "POST")
-                return Data(name, (payload["ids"] as JsonArray ?? new JsonArray()).Select(z => (string)z).ToDictionary(z => z, z => Get(app, type, name, z, false)));
+                return Data(name, (payload["ids"] as JsonArray ?? new JsonArray()).Select(z => (string)z).ToDictionary(z => z, z => Get(app, type, name, z, deleteOnGet)));
             if (p[4] != "user")
                 return Status(BlobFailure);
             string zid = p[5];
@@ -48,7 +49,7 @@ public sealed class StorageService
             switch (request.HttpMethod)
             {
                 case "GET":
-                    var got = Get(app, type, name, zid, request.QueryString["delete-on-get"] == "true");
+                    var got = Get(app, type, name, zid, deleteOnGet);
                     return (string)got["status_code"] == Success ? Data(name, new() { [zid] = got }) : Status((string)got["status_code"]);
                 case "POST":
                     if (blob != null)

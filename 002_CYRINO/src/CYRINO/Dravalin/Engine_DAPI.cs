@@ -398,6 +398,7 @@ namespace CYRINO.Dravalin
 						// again.
 						DeleteData(hostFile);
 						PlayerPrefs.SetInt(saveStatsTrackerKey, 0);
+						PlayerPrefs.Save();
 					}
 					
 					//retrieve queued stat saved in tempsave.txt
@@ -411,6 +412,7 @@ namespace CYRINO.Dravalin
 						}
 						DeleteData ( tempFile );
 						PlayerPrefs.SetInt(tempSaveStatsTrackerKey, 0);
+						PlayerPrefs.Save();
 					}
 				}
 				
