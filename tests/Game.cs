@@ -36,10 +36,13 @@ public static class Game
         Assert.True(Program.RunFrames(done, seconds), "timed out");
     }
 
+    /// <summary>The string package the game ships for the locale.</summary>
+    public static string ShippedStrings(string locale) => UnityEngine.Resources.Load<UnityEngine.TextAsset>("Strings/" + locale).text;
+
     /// <summary>The shipped string package of the locale with the tests' own strings (tests/Strings) added to its bundles.</summary>
     public static string Strings(string locale)
     {
-        var package = JsonNode.Parse(UnityEngine.Resources.Load<UnityEngine.TextAsset>("Strings/" + locale).text);
+        var package = JsonNode.Parse(ShippedStrings(locale));
         var added = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Strings", locale + ".json")));
         void Merge(JsonObject into, JsonObject from)
         {

@@ -42,7 +42,7 @@ public class LocalizationTests
         Assert.Contains("wheat", items);
         foreach (var locale in new[] { "en_US", "de_DE" })
         {
-            var names = new JsonStringPackageSerializer().Deserialize(UnityEngine.Resources.Load<UnityEngine.TextAsset>("Strings/" + locale).text).GetBundle("Item").strings;
+            var names = new JsonStringPackageSerializer().Deserialize(Game.ShippedStrings(locale)).GetBundle("Item").strings;
             Assert.All(items, item => Assert.True(names.ContainsKey(item + "_name"), locale + " names no " + item));
         }
     }
