@@ -157,6 +157,8 @@ public class PlayGameTests
     {
         var message = SDKMessage.Parse("{\"status\":1,\"data\":\"x\",\"roomId\":\"r1\",\"n\":5}");
         Assert.Equal((1, "x", "r1", "5", "none"), (message.status, message.data, message.tryGet("roomId"), message.tryGet("n"), message.tryGet("status", "none")));
+        var blank = SDKMessage.Parse("{\"status\":null,\"data\":null,\"roomId\":null}");
+        Assert.Equal((-1, "", ""), (blank.status, blank.data, blank.tryGet("roomId", "d")));
         foreach (var bad in new[] { null, "", "[1,2]", "not json" })
         {
             var empty = SDKMessage.Parse(bad);
@@ -165,6 +167,7 @@ public class PlayGameTests
 
         var info = PlayGameUserInfo.Parse("{\"displayName\":\"Ann\",\"playerId\":\"g1\"}");
         Assert.Equal(("Ann", "g1", ""), (info.displayName, info.playerId, info.name));
+        Assert.Equal("", PlayGameUserInfo.Parse("{\"name\":null}").name);
         Assert.Null(PlayGameUserInfo.Parse("[]"));
         Assert.Null(PlayGameUserInfo.Parse("nonsense"));
     }

@@ -10,8 +10,8 @@ public class PlayGameUserInfo
     public string playerId;
     public string name;
     /// <summary>
-    /// Returns null when data does not deserialize to a JSON object. A missing key becomes an empty
-    /// string, so callers can tell "no object" apart from "empty fields".
+    /// Returns null when data does not deserialize to a JSON object. A missing key or a null value
+    /// becomes an empty string, so callers can tell "no object" apart from "empty fields".
     /// </summary>
     public static PlayGameUserInfo Parse(string data)
     {
@@ -20,9 +20,9 @@ public class PlayGameUserInfo
             return null;
         return new PlayGameUserInfo()
         {
-            displayName = dic.ContainsKey("displayName") ? dic["displayName"].ToString() : "",
-            playerId = dic.ContainsKey("playerId") ? dic["playerId"].ToString() : "",
-            name = dic.ContainsKey("name") ? dic["name"].ToString() : ""
+            displayName = dic.ContainsKey("displayName") ? System.Convert.ToString(dic["displayName"]) : "",
+            playerId = dic.ContainsKey("playerId") ? System.Convert.ToString(dic["playerId"]) : "",
+            name = dic.ContainsKey("name") ? System.Convert.ToString(dic["name"]) : ""
         };
     }
 }

@@ -49,10 +49,10 @@ public class SDKMessage
             }
             else
             {
-                if (data.ContainsKey("status"))
+                if (data.ContainsKey("status") && data["status"] != null)
                     int.TryParse(data["status"].ToString(), out m.status);
                 if (data.ContainsKey("data"))
-                    m.data = data["data"].ToString();
+                    m.data = System.Convert.ToString(data["data"]);
                 var itor = data.Keys.GetEnumerator();
                 while (itor.MoveNext())
                 {
@@ -68,8 +68,8 @@ public class SDKMessage
                         if (m.values == null)
                             m.values = new Dictionary<string, string>();
                         // Add cannot hit a duplicate here because the keys come from a dictionary.
-                        // Every value is stored as its ToString text.
-                        m.values.Add(key, data[key].ToString());
+                        // Every value is stored as its ToString text, and a null as "".
+                        m.values.Add(key, System.Convert.ToString(data[key]));
                     }
                 }
             }
