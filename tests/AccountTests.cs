@@ -61,13 +61,21 @@ public class AccountTests
             ZSR.AcceptViral("gift-7", answers.Add);
             ZSR.AcceptViral("no-such-gift", answers.Add);
             Game.Frames(() => answers.Count == 3);
+            // A port nothing listens on: the request fails.
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
+            SVZRuntime.Current["WebViralURL"] = "http://" + closed.LocalEndpoint + "/viral";
+            ZSR.AcceptViral("gift-7", answers.Add);
+            Game.Frames(() => answers.Count == 4);
         }
         finally
         {
+            SVZRuntime.Current["WebViralURL"] = backend.Url + "viral";
             facebook.Suspended = true;
             LTUsersessionManager.Singleton.AddSession(device);
         }
-        Assert.Equal(new[] { true, false, false }, answers);
+        Assert.Equal(new[] { true, false, false, false }, answers);
     }
 
     [Fact]
@@ -111,6 +119,7 @@ public class AccountTests
             Assert.Same(session, LTUsersessionManager.Singleton.GetSession(ZDKSNID.LTWithFriends, false));
             Assert.Equal("Robin", LTMiSocial.PlayerName);
             Assert.Equal(email, Preferences.GetString("wfnEmail"));
+            Assert.False(Preferences.HasKey("wfnPassword"));
 
             result = null;
             LTMiSocialWFN.Login(email, "wrong", DRAVALINComponent.RegisterCallback(() => result = "ok", () => result = "failed"));

@@ -34,6 +34,7 @@ public class ConfigDataTests
     {
         Assert.Equal(25, Data<ProtoLevel>("level_3").boostCoinPriceMultiplier);
         Assert.Equal("level_3", Data<ProtoLevel>("level_3").id);
+        Assert.Equal("level_3", ProtoBuf.Serializer.DeepClone<ProtoData>(Data<ProtoLevel>("level_3")).id);
         Assert.Null(Data<ProtoLevel>("coin"));
         Assert.Null(Data<ProtoLevel>(null));
         Assert.Equal("cash", SVProtoDatabase.GetSetting("HardCostCurrency"));

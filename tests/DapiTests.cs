@@ -16,6 +16,22 @@ public class DapiTests
         Assert.Equal(true, answer.Data);
         Assert.True(unknown.Error);
         Assert.Contains("no.such.method", unknown.ErrorMessage);
+
+        // As the app itself, with no user session.
+        var device = Game.Dapi.CurrentSessionObject;
+        answer = null;
+        try
+        {
+            Game.Dapi.SetToPublic();
+            Game.Dapi.SetToAppContext("app-secret");
+            Game.Dapi.CallImmediate("experiment.exists", new Dictionary<string, object> { { "experimentName", "ftue_flow" } }, r => answer = r);
+            Game.Frames(() => answer != null);
+            Assert.Equal(true, answer.Data);
+        }
+        finally
+        {
+            LTUsersessionManager.Singleton.AddSession(device);
+        }
     }
 
     [Fact]

@@ -80,6 +80,8 @@ public class GraphicsTests
         var filter = go.AddComponent<MeshFilter>();
         var mesh = Quad("barn");
         filter.sharedMesh = mesh;
+        TextureHelper.RestoreMesh(go);
+        Assert.Same(mesh, filter.sharedMesh);
 
         TextureHelper.SetHighlighted(go, Color.red);
         Assert.Equal(("Shaders/HighlightSprite", Color.red, 2400), (renderer.sharedMaterial.shader.name, renderer.sharedMaterial.GetColor("_HighlightColor"), renderer.sharedMaterial.renderQueue));
@@ -92,18 +94,37 @@ public class GraphicsTests
         Assert.Same(original, renderer.sharedMaterial);
 
         TextureHelper.TintObject(go);
+        TextureHelper.TintObject(go);
         Assert.NotSame(mesh, filter.sharedMesh);
         Assert.Equal(new Color32(184, 184, 184, 255), filter.sharedMesh.colors32[0]);
         Assert.Equal(new Color32(92, 92, 92, 255), filter.sharedMesh.colors32[3]);
         TextureHelper.UntintObject(go);
         Assert.Same(mesh, filter.sharedMesh);
+        TextureHelper.TintObject(go);
+        TextureHelper.RestoreMesh(go);
+        Assert.Same(mesh, filter.sharedMesh);
 
+        TextureHelper.ShiftColor(go, Color.red);
         TextureHelper.ShiftColor(go, Color.green);
         Assert.All(filter.sharedMesh.colors, c => Assert.Equal(Color.green, c));
         Assert.All(mesh.colors.Take(3), c => Assert.Equal(Color.white, c));
         TextureHelper.RestoreMesh(go);
         Assert.Same(mesh, filter.sharedMesh);
         Object.Destroy(go);
+
+        var scarecrow = new GameObject("Scarecrow").AddComponent<SkinnedMeshRenderer>();
+        scarecrow.sharedMaterial = new Material(Shader.Find("Custom/Texture with Vetex Color"));
+        scarecrow.sharedMesh = mesh;
+        TextureHelper.SetHighlighted(scarecrow.gameObject, Color.red);
+        TextureHelper.SetHighlighted(scarecrow.gameObject, Color.green);
+        Assert.Equal("Shaders/UnlitColoredHighlight", scarecrow.sharedMaterial.shader.name);
+        TextureHelper.ShiftColor(scarecrow.gameObject, Color.red);
+        var shifted = scarecrow.sharedMesh;
+        TextureHelper.ShiftColor(scarecrow.gameObject, Color.green);
+        Assert.Same(shifted, scarecrow.sharedMesh);
+        TextureHelper.RestoreMesh(scarecrow.gameObject);
+        Assert.Same(mesh, scarecrow.sharedMesh);
+        Object.Destroy(scarecrow.gameObject);
     }
 
     [Fact]
@@ -137,6 +158,9 @@ public class GraphicsTests
         }
         effect.AddComponent<ChangePaticalMat>();
         Assert.Equal((3500, 3500, 3000), (sparkle.renderQueue, smoke.renderQueue, sameName.renderQueue));
+        var again = Object.Instantiate(effect);
+        Assert.Equal((3500, 3500), (sparkle.renderQueue, smoke.renderQueue));
+        Object.Destroy(again);
         Object.Destroy(effect);
     }
 

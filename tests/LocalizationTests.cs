@@ -97,6 +97,7 @@ public class LocalizationTests
         var l = English;
         Assert.Equal("The quick brown ...", l.Truncate("The quick brown fox jumps over the lazy dog", 20, 5));
         Assert.Equal("short", l.Truncate("short", 20, 5));
+        Assert.Equal("abcdefghijklmnopqrstuvwx ...", l.Truncate("abcdefghijklmnopqrstuvwx y", 20, 5));
         var chinese = new FastLocalizer(new StringPackage { locale = new LocaleInfo { Code = "zh_CN" } });
         Assert.Equal("一二三四五六七八九十一二三四五六七...", chinese.Truncate("一二三四五六七八九十一二三四五六七\u200B八九十一二三四五六七八九十", 20, 5));
     }

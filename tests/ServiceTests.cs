@@ -26,8 +26,8 @@ public class ServiceTests
         var variant = Ask(cb => experiments.GetExperimentStatus("store_layout", sendImmediately: true, callback: cb));
         Assert.Contains(variant.Data, new[] { "control", "grid", "list" });
         Assert.Equal(variant, Ask(cb => experiments.LogAndGet("store_layout", zid: zid, sendImmediately: true, callback: cb)));
-        Assert.Equal(("True", null), Ask(cb => experiments.LogGoal("store_layout", "purchase", zid: zid, callback: cb)));
-        Assert.Contains(backend.Dapi.Goals, g => g.Goal == "purchase" && g.Zid == Game.Dapi.Zid);
+        Assert.Equal(("True", null), Ask(cb => experiments.LogGoal("store_layout", "purchase", zid: zid, valueOfTheGoal: "250", callback: cb)));
+        Assert.Contains(backend.Dapi.Goals, g => g.Goal == "purchase" && g.Zid == Game.Dapi.Zid && (string)g.Arguments["value"] == "250");
 
         Dictionary<string, object> multi = null;
         experiments.LogAndGetMultiWithVariantName(new[] { "store_layout", "nothing" }, sendImmediately: true, callback: (data, error) => multi = data);

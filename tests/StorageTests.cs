@@ -170,7 +170,7 @@ public class StorageTests
     {
         var table = new Hashtable
         {
-            { "count", "42" }, { "big", "9000000000" }, { "bad", "x" }, { "level", 3 },
+            { "count", "42" }, { "big", "9000000000" }, { "bad", "x" }, { "level", 3 }, { "none", null },
             { "weights", new Hashtable { { "a", "1.5" }, { "b", "oops" } } },
             { "names", new ArrayList { "x", "y" } },
         };
@@ -179,6 +179,7 @@ public class StorageTests
         Assert.Equal(0, table.GetInt32FromString("bad"));
         Assert.Equal(3, table.Get<int>("level"));
         Assert.Equal(0L, table.Get<long>("level"));
+        Assert.Equal(0, table.Get<int>("none"));
         table.GetDictionary("weights", out SODictionary<float> weights, true);
         Assert.Equal(new Dictionary<string, float> { { "a", 1.5f } }, weights);
         table.GetList("names", out List<string> names);

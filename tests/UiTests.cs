@@ -99,6 +99,10 @@ public class UiTests
         var image = Child(button, "Image").AddComponent<UISprite>();
         var tint = button.AddComponent<UIButtonColorCustom>();
         tint.tweenTargetsImage.Add(image.gameObject);
+        var caption = Child(button, "Caption").AddComponent<UILabel>();
+        caption.effectStyle = UILabel.Effect.Outline;
+        caption.effectColor = Color.red;
+        tint.tweenTargetsLabel.AddRange(new[] { Child(button, "Frame"), caption.gameObject });
         tint.duration = 0.1f;
         var clicks = button.AddComponent<Receiver>();
         var key = button.AddComponent<UIButtonKeyBinding>();
@@ -110,10 +114,10 @@ public class UiTests
             UICamera.hoveredObject = button;
             button.SendMessage("OnPress", true);
             Seconds(0.3);
-            Assert.Equal(tint.pressed, image.color);
+            Assert.Equal((tint.pressed, tint.pressed), (image.color, caption.color));
             button.SendMessage("OnPress", false);
             Seconds(0.3);
-            Assert.Equal(Color.white, image.color);
+            Assert.Equal((Color.white, Color.white, Color.red), (image.color, caption.color, caption.effectColor));
 
             clicks.Got.Clear();
             Input.PressKey(KeyCode.Space);
@@ -148,6 +152,8 @@ public class UiTests
             sprite.SetSprite("corn", keepOldScale: true);
             Assert.Equal(("corn", atlas, new Vector3(64, 64, 1)), (sprite.spriteName, sprite.atlas, sprite.transform.localScale));
             sprite.SetSprite("corn", isPixelPerfect: false, scaleToFit: true);
+            Assert.Equal(new Vector3(64, 32, 0.5f), sprite.transform.localScale);
+            sprite.SetSprite("corn", scaleToFit: true);
             Assert.Equal(new Vector3(64, 32, 0.5f), sprite.transform.localScale);
             sprite.SetSprite("corn");
             Assert.Equal(new Vector3(128, 64, 1), sprite.transform.localScale);

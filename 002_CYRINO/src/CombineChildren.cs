@@ -172,6 +172,10 @@ public class CombineChildren : MonoBehaviour {
 			Renderer filterRenderer = filter.GetComponent<Renderer>();
 			if (filterRenderer != null)
 				filterRenderer.enabled = true;
+			// Combine turned the water animations off.
+			WaterAnimation water = filter.GetComponent<WaterAnimation>();
+			if (water != null)
+				water.enabled = true;
 		}
 	}
 }

@@ -27,6 +27,7 @@ using UnityEngine;
 [ProtoInclude(130, typeof(ProtoMarketItem))]
 public class ProtoData
 {
+    [ProtoMember(1, IsRequired = false)]
     public string id;
 }
 

@@ -40,6 +40,11 @@ public class TextureHelper : MonoBehaviour
 
     private static Mesh GetPollutedMesh(Mesh m)
     {
+        // A mesh that is already a tinted copy stays as it is.
+        if (_pollutedMeshes.ContainsValue(m))
+        {
+            return m;
+        }
         if (!_pollutedMeshes.ContainsKey(m))
         {
             Mesh pm = (Mesh)Mesh.Instantiate(m);
@@ -105,11 +110,11 @@ public class TextureHelper : MonoBehaviour
     {
         foreach (MeshFilter renderer in target.GetComponentsInChildren<MeshFilter>())
         {
-            // Reading MeshFilter.mesh gives back the instance copy, so this matches the copies
-            // ShiftColor stored.
-            if (_originalMeshes.ContainsKey(renderer.mesh))
+            // ShiftColor leaves its copy as the shared mesh, so this matches the copies it stored
+            // without making a new one.
+            if (renderer.sharedMesh != null && _originalMeshes.ContainsKey(renderer.sharedMesh))
             {
-                renderer.sharedMesh = _originalMeshes[renderer.mesh];
+                renderer.sharedMesh = _originalMeshes[renderer.sharedMesh];
             }
         }
         foreach (SkinnedMeshRenderer smc in target.GetComponentsInChildren<SkinnedMeshRenderer>())
@@ -150,7 +155,8 @@ public class TextureHelper : MonoBehaviour
             }
 
 
-            Material material = (Material)Material.Instantiate(renderer.sharedMaterial);
+            // Copied from the original, so highlighting again picks the shader by the original's.
+            Material material = (Material)Material.Instantiate(_originalMaterial[renderer]);
             // Transparency
             if (material.shader.name.IndexOf("ETCAlpha") != -1)
             {
@@ -170,7 +176,7 @@ public class TextureHelper : MonoBehaviour
 
             // Keeps the draw order of the source material, which the new shader may otherwise
             // change.
-            material.renderQueue = renderer.sharedMaterial.renderQueue;
+            material.renderQueue = _originalMaterial[renderer].renderQueue;
             renderer.sharedMaterial = material;
         }
     }
@@ -242,12 +248,19 @@ public class TextureHelper : MonoBehaviour
                 colors[v] = shiftColor;
             }
             polluteMesh.colors = colors;
-            _originalMeshes[polluteMesh] = origMesh;
+            // A copy shifted before keeps the mesh it was first made from.
+            if (!_originalMeshes.ContainsKey(polluteMesh))
+            {
+                _originalMeshes[polluteMesh] = origMesh;
+            }
         }
         foreach (SkinnedMeshRenderer renderer in target.GetComponentsInChildren<SkinnedMeshRenderer>())
         {
             Mesh origMesh = renderer.sharedMesh;
-            Mesh polluteMesh = (Mesh)Mesh.Instantiate(origMesh);
+            // A copy from an earlier shift is shifted again in place, as for mesh filters; a
+            // shared tinted copy is copied.
+            bool shiftedBefore = _originalMeshes.ContainsKey(origMesh) && !_pollutedMeshes.ContainsValue(origMesh);
+            Mesh polluteMesh = shiftedBefore ? origMesh : (Mesh)Mesh.Instantiate(origMesh);
             Vector3[] vertices = polluteMesh.vertices;
             Color[] colors = new Color[vertices.Length];
             for (int v = 0; v < vertices.Length; v++)
@@ -255,7 +268,10 @@ public class TextureHelper : MonoBehaviour
                 colors[v] = shiftColor;
             }
             polluteMesh.colors = colors;
-            _originalMeshes[polluteMesh] = origMesh;
+            if (!shiftedBefore)
+            {
+                _originalMeshes[polluteMesh] = origMesh;
+            }
             renderer.sharedMesh = polluteMesh;
 
         }

@@ -164,6 +164,7 @@ public class UIButtonColorCustom : MonoBehaviour
 		{
 			defaultColorLabel.Clear();
 			lblOutlineEffect.Clear();
+			defaultColorLabelOutline.Clear();
 
 			for (int i = 0; i < tweenTargetsLabel.Count; i++)
 			{
@@ -181,6 +182,13 @@ public class UIButtonColorCustom : MonoBehaviour
 						lblOutlineEffect.Add(false);
 						defaultColorLabelOutline.Add(Color.white);
 					}
+				}
+				else
+				{
+					// A target without a label keeps its place in the lists and returns to white.
+					defaultColorLabel.Add(Color.white);
+					lblOutlineEffect.Add(false);
+					defaultColorLabelOutline.Add(Color.white);
 				}
 			}
 		}

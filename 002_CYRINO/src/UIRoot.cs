@@ -63,8 +63,8 @@ public class UIRoot : MonoBehaviour
         YunDispearCallback = yunDispearCallback;
         instance.yun.gameObject.SetActive(true);
         instance.yun.GetComponent<Animation>().Play("yun-animation1");
-        // Hidden at once, even if a pending showLoadingText from yunShow may still turn it on
-        // afterwards.
+        // Hidden at once, and a pending showLoadingText from yunShow no longer turns it on.
+        instance.CancelInvoke("showLoadingText");
         instance.loadingText.SetActive(false);
         if (isMoveCamera) {
             Vector3 p = new Vector3(1600, 200, 1462);

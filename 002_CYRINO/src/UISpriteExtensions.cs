@@ -29,7 +29,8 @@ public static class UISpriteExtensions
 					// scale with a native 200x200 size gives min(0.5, 0.25) = 0.25, so 50x50.
 					sprite.transform.localScale *= Mathf.Min (originalScale.x / sprite.transform.localScale.x, originalScale.y / sprite.transform.localScale.y);
 				}
-				if (isPixelPerfect)
+				// The fit above is already pixel perfect before it scales down.
+				else if (isPixelPerfect)
 				{
 					sprite.MakePixelPerfect();
 				}

@@ -20,7 +20,7 @@ public static class UntypedCollectionManglers
     /// </summary>
     public static T Get<T>(this Hashtable ht, string key)
     {
-        if(ht.ContainsKey(key) && typeof(T)==ht[key].GetType())
+        if(ht.ContainsKey(key) && ht[key] != null && typeof(T)==ht[key].GetType())
         {
             return (T)ht[key];
         }

@@ -18,9 +18,9 @@ public static class UriExtensions
 		var dict = new Dictionary<string, string>();
 		if (uri.Query.Length > 0) {
 			foreach (var pair in uri.Query.TrimStart('?').Split(queryArgDelimiters, StringSplitOptions.RemoveEmptyEntries)) {
-				var keyValue = pair.Split(queryKvpDelimiter, StringSplitOptions.RemoveEmptyEntries);
-				// Pieces split on '=' are joined back together, and empty pieces are dropped. So
-				// "k=a==b" gives the value "a=b".
+				// Only the first '=' splits, so the value keeps its own, such as base64 padding:
+				// "k=a==" gives the value "a==".
+				var keyValue = pair.Split(queryKvpDelimiter, 2, StringSplitOptions.RemoveEmptyEntries);
 				if (keyValue.Length > 2) {
 					// A repeated key makes Add throw ArgumentException.
 					dict.Add(WWW.UnEscapeURL(keyValue[0]), WWW.UnEscapeURL(string.Join("=", keyValue, 1, keyValue.Length - 1)));

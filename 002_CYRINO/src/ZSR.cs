@@ -73,7 +73,7 @@ public static class ZSR {
 		req.bytes = Encoding.UTF8.GetBytes("viralId=" + viralId);
 		req.Send((r) => {
 			DiagnoseRequestResponse(req, false, false, null);
-			// When the response is missing or empty, successCallback is never called.
+			// A missing or empty response counts as a failure.
 			if (r.response != null && !string.IsNullOrEmpty(r.response.Text)) {
 				var json = ZMiniJSON.Json.Deserialize(r.response.Text) as Dictionary<string,object>;
 				var dict = json == null ? null : json.GetDictionary(viralId);
@@ -82,6 +82,8 @@ public static class ZSR {
 				var code = dict == null ? null : dict.GetOrDefault("resultCode", (string) null);
 				if (successCallback != null)
 					successCallback(code == "SUCCESS");
+			} else if (successCallback != null) {
+				successCallback(false);
 			}
 		});
 	}

@@ -47,6 +47,11 @@ namespace UnityEngine
 		{
 			invokes.Clear();
 		}
+
+		public void CancelInvoke(string methodName)
+		{
+			invokes.RemoveAll(i => i.Method == methodName);
+		}
 	}
 
 	public class YieldInstruction

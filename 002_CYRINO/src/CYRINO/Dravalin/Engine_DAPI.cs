@@ -233,8 +233,8 @@ namespace CYRINO.Dravalin
 		}			
 		
 	    /// <summary>
-	    /// Builds the auth token for the current context. Public gives null. User and App both read
-	    /// CurrentSessionObject and throw if it is null.
+	    /// Builds the auth token for the current context. Public gives null. User reads
+	    /// CurrentSessionObject and throws if it is null; App leaves out the network without one.
 	    /// </summary>
 	    public Dictionary<string, object> BuildToken()
 	    { 
@@ -272,7 +272,8 @@ namespace CYRINO.Dravalin
 					
 					token.Add("a", LTConstants.AppId == null ? string.Empty : LTConstants.AppId);
 
-					token.Add("n", (int)CurrentSessionObject.SnId);
+					if (CurrentSessionObject != null)
+						token.Add("n", (int)CurrentSessionObject.SnId);
 	                token.Add("as", appSecret);
 	                return token;
 	        }

@@ -277,8 +277,7 @@ namespace CYRINO.Dravalin
 				payload.Add ("zid", zid);
 			}
 			if (valueOfTheGoal != string.Empty) {
-				// The goal value is sent under the key "The".
-				payload.Add ("The", valueOfTheGoal);
+				payload.Add ("value", valueOfTheGoal);
 			}
 			
 			if (overrideAppId != string.Empty) 

@@ -114,6 +114,8 @@ namespace CYRINO.Dravalin
 		private static AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		private static AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
+		private static AndroidJavaObject localNotificationBridge;
+
 		private static AndroidJavaObject LTLocalNotificationBridge 
 		{
 			get 
@@ -121,8 +123,8 @@ namespace CYRINO.Dravalin
 				// When isGoogle is set the bridge is null; every caller returns early in that
 				// case, so no call is made on null.
 				if (GoogleSymble.isGoogle) return null;
-				// Each use creates a new Java object, yet only static methods are called on it.
-				return new AndroidJavaObject("com.lv.supermaket.localnotification.LocalNotification");
+				// One Java object is made on first use and kept; only static methods are called on it.
+				return localNotificationBridge ?? (localNotificationBridge = new AndroidJavaObject("com.lv.supermaket.localnotification.LocalNotification"));
 			}
 		}
 

@@ -458,6 +458,7 @@ namespace CYRINO.Dravalin
 			LTHttpCall w = DRAVALINComponent.Singleton.gameObject.AddComponent<LTHttpCall>();
 			w.ZGCallExternalEncodedPayload(url, string.Empty, "GET", r =>
 			{
+				GameObject.Destroy(w);
 				if ((r.response == null) || (r.response.status >= 400))
 				{
 					callback(null);
@@ -471,7 +472,6 @@ namespace CYRINO.Dravalin
 				}
 				var dataValue = dictObj["data"] as List<object>;
 				callback(dataValue);
-				GameObject.Destroy(w);
 			});
 			return;
 		}
@@ -540,7 +540,7 @@ namespace CYRINO.Dravalin
 						DRAVALINComponent.Singleton.StartCoroutine(CallLater(5.0f, () => CallFriends(ret, retry - 1, oldOffset, cacheFriends)));
 						return;
 					}
-					if (r.response != null)
+					if (r != null && r.response != null)
 					{
 						RaiseFacebookFriendsError(r.response.status, r.response.Text ?? "Error getting friends");
 					}

@@ -181,9 +181,10 @@ namespace CYRINO.Dravalin
 						};
 						LTUsersessionManager.Singleton.AddSession(session);
 
-						// Login success! Save the login details...
+						// Login success! Save the email; the password is not kept, and one kept by
+						// an earlier version is removed.
 						Preferences.SetString("wfnEmail", email);
-						Preferences.SetString("wfnPassword", password);
+						Preferences.DeleteKey("wfnPassword");
 						Preferences.Save();
 
 						DRAVALINComponent.Singleton.CallbackComplete(callbackId);

@@ -137,7 +137,7 @@ namespace CYRINO.Dravalin
 					if (udId == null)
 					{
 						string error = "Failed: Registering for push notifications, userKey is empty";
-						callback(null, error);
+						if (callback != null) callback(null, error);
 						throw new System.Exception(error);
 					}
 

@@ -55,7 +55,8 @@ namespace CYRINO.Dravalin.LeaderboardsV2Model
 				StatusCode = json.GetOrDefault((string)"status_code", (string)null)
 			};
 			// ErrorData keeps its default fields when no map holds all of category, code and msg.
-			UnburyErrorData (json.GetDictionary("error_data"), ref container.ErrorData);
+			// The error data is searched as the child of a map, so a list of error blocks is too.
+			UnburyErrorData (new Dictionary<string, object> { { "error_data", json.GetOrDefault("error_data", (object)null) } }, ref container.ErrorData);
 
 			object dataString;
 
@@ -89,14 +90,16 @@ namespace CYRINO.Dravalin.LeaderboardsV2Model
 				//Otherwise search the nested dictionaries
 				else
 				{
-					// Only object-valued children are searched, since list values become null
-					// here. The first match in enumeration order wins.
+					// Object-valued children are searched, and the items of list-valued ones. The
+					// first match in enumeration order wins.
 					foreach (KeyValuePair<string, object> keyValuePair in dictionary)
 					{
-						var childDictionary = keyValuePair.Value as Dictionary<string, object>;
-						if(ResponseContainer<T>.UnburyErrorData(childDictionary, ref errorData))
+						foreach (object child in keyValuePair.Value as List<object> ?? new List<object> { keyValuePair.Value })
 						{
-							return true;
+							if(ResponseContainer<T>.UnburyErrorData(child as Dictionary<string, object>, ref errorData))
+							{
+								return true;
+							}
 						}
 					}
 				}

@@ -811,13 +811,13 @@ namespace CYRINO.Dravalin.ZLocalization
             }
 
             // In debug builds, a missing or empty translation is shown as [key] so it stands out.
-            // Release builds return the empty result as it is.
+            // Release builds return an empty one as it is, and the key for a missing one.
             if (Debug.isDebugBuild && String.IsNullOrEmpty(translated))
             {
                 translated = "[" + key + "]";
             }
 
-            return translated;
+            return translated ?? key;
         }
 
         /// <summary>
@@ -843,7 +843,7 @@ namespace CYRINO.Dravalin.ZLocalization
             else
             {
                 string wordBreakChar = (_wordBreakCharMap.ContainsKey(LocaleCode)) ? _wordBreakCharMap[LocaleCode] : kSpace;
-                int modificationIndex = modifiedRange.IndexOf(wordBreakChar);
+                int modificationIndex = modifiedRange.IndexOf(wordBreakChar, StringComparison.Ordinal);
 
                 // With a break at offset m in the window: if m < modRange, then stretchVals[m] =
                 // modRange-m, so limit moves back to lowerBound+m. If m > modRange, limit moves
@@ -871,10 +871,10 @@ namespace CYRINO.Dravalin.ZLocalization
 
             string truncatedPortion = str.Substring(0, limit);
             string endingSequence = "...";
-            // This reads from limit-1 onward and needs at least limit+3 characters. If the
-            // character just after the cut is a space, the ellipsis is written with a leading
+            // This reads up to four characters from limit-1 onward, fewer at the string's end. If
+            // the character just after the cut is a space, the ellipsis is written with a leading
             // space.
-            string endingSequenceTest = str.Substring(limit - 1, (limit + 3) - (limit - 1));
+            string endingSequenceTest = str.Substring(limit - 1, System.Math.Min((limit + 3) - (limit - 1), str.Length - (limit - 1)));
             if (endingSequenceTest.Length > 0 && endingSequenceTest[1] == kSpace[0]) endingSequence = " " + endingSequence;
     
             return truncatedPortion + endingSequence;

@@ -12,7 +12,7 @@ namespace CYRINO.Dravalin.ZLocalization.Conjugator
 			{"der", new Dictionary<string, object>(){{"an","am"}, {"bei","beim"}, {"in","im"}, {"von","vom"}, {"zu","zum"}}},
 			{"die", new Dictionary<string, object>(){{"zu","zur"}}},
 			{"das", new Dictionary<string, object>(){{"an","ans"}, {"in","ins"}, {"zu","zum"}, {"von","vom"}, {"bei","beim"}}},
-			{"den", new Dictionary<string, object>(){{"an","am"}, {"bei","beim"}, {"in","im"}, {"von","vom"}, {"zu","zum"}}},
+			{"dem", new Dictionary<string, object>(){{"an","am"}, {"bei","beim"}, {"in","im"}, {"von","vom"}, {"zu","zum"}}},
 		};
 
 		public Dictionary<string, Dictionary<string, object>> Conjugations { get { return CONJUGATIONS; } }
