@@ -15,7 +15,7 @@ public class PlayGameUserInfo
     /// </summary>
     public static PlayGameUserInfo Parse(string data)
     {
-        Dictionary<string, object> dic = __Json.Deserialize(data) as Dictionary<string, object>;
+        Dictionary<string, object> dic = ZMiniJSON.Json.Deserialize(data) as Dictionary<string, object>;
         if (dic == null)
             return null;
         return new PlayGameUserInfo()

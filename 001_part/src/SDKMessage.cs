@@ -43,7 +43,7 @@ public class SDKMessage
         }
         else
         {
-            Dictionary<string, object> data = __Json.Deserialize(message) as Dictionary<string, object>;
+            Dictionary<string, object> data = ZMiniJSON.Json.Deserialize(message) as Dictionary<string, object>;
             if (data == null)
             {
             }
