@@ -28,40 +28,40 @@ public class PlayGameAPI
     /// 此方法必须在游戏Application.LoadLevel(xx)进入游戏第一个场景之前被调用一次
     /// </summary>
     /// <param name="listener">初始化成功后的回调句柄</param>
-    public static void Init(OnPlayGameGlobalListener listener, System.Action<bool> slientLoginCallback)
+    public static void Init(OnPlayGameGlobalListener listener, System.Action<bool> silentLoginCallback)
     {
         if (getJava() == null)
             return;
         // The current tick count, e.g. 638000000000000000, is the shared suffix for both receiver
         // names. The different prefixes keep the two names apart even though the suffix is the
         // same.
-        string uri = DateTime.Now.Ticks + "";
-        GameObject go = new GameObject("GoogleGame_Init_Result_" + uri);
+        string suffix = DateTime.Now.Ticks + "";
+        GameObject go = new GameObject("GoogleGame_Init_Result_" + suffix);
         OnPlayGameSDKCallback callback = go.AddComponent<OnPlayGameSDKCallback>();
         callback.mGlobalListener = listener;
 
-        GameObject go1 = new GameObject("GoogleGame_SignSlient_Result_" + uri);
-        OnStringResult callback1 = go1.AddComponent<OnStringResult>();
-        // Runs when the plugin answers the silent sign-in. A null slientLoginCallback is allowed,
+        GameObject silentGo = new GameObject("GoogleGame_SignSlient_Result_" + suffix);
+        OnStringResult silentResult = silentGo.AddComponent<OnStringResult>();
+        // Runs when the plugin answers the silent sign-in. A null silentLoginCallback is allowed,
         // and then the reply is dropped.
-        callback1.callback = (result) =>
+        silentResult.callback = (result) =>
         {
-            if (slientLoginCallback == null)
+            if (silentLoginCallback == null)
                 return;
             SDKMessage message = SDKMessage.Parse(result);
-            slientLoginCallback(!string.IsNullOrEmpty(message.data));
+            silentLoginCallback(!string.IsNullOrEmpty(message.data));
         };
 
 
         // Both Java references are disposed once doInit returns. The activity is only needed
         // during the call.
-        using (AndroidJavaClass activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
-        using (AndroidJavaObject obj_Activity = activity.GetStatic<AndroidJavaObject>("currentActivity"))
+        using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+        using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
         {
             // Argument order is part of the contract: activity first, then the silent sign-in
             // receiver's name, then the global listener's name. Swapping the two names would send
             // each reply to the wrong handler.
-            getJava().CallStatic("doInit", obj_Activity, go1.name, go.name);
+            getJava().CallStatic("doInit", activity, silentGo.name, go.name);
         }
     }
 
@@ -82,13 +82,13 @@ public class PlayGameAPI
                 return;
             // Stays empty when there is no callback, so the plugin gets no receiver name and no
             // GameObject is created.
-            string uri = "";
+            string receiverName = "";
             if (callback != null)
             {
-                uri = DateTime.Now.Ticks + "";
-                GameObject go = new GameObject("GoogleGame_Sign_Result_" + uri);
-                OnStringResult callback1 = go.AddComponent<OnStringResult>();
-                callback1.callback = (result) =>
+                receiverName = DateTime.Now.Ticks + "";
+                GameObject go = new GameObject("GoogleGame_Sign_Result_" + receiverName);
+                OnStringResult receiver = go.AddComponent<OnStringResult>();
+                receiver.callback = (result) =>
                 {
                     if (callback == null)
                         return;
@@ -97,36 +97,36 @@ public class PlayGameAPI
                 };
                 // The plugin is given the full GameObject name, not just the tick suffix, because
                 // the name is how the reply finds this receiver.
-                uri = go.name;
+                receiverName = go.name;
             }
-            getJava().CallStatic("doPlayGamesSignManual", uri);
+            getJava().CallStatic("doPlayGamesSignManual", receiverName);
         }
 
         /// <summary>
         ///登出
         /// </summary>
-        /// <param name="_callback"></param>
-        public static void logoutPlayGame(System.Action<bool, string> _callback)
+        /// <param name="callback"></param>
+        public static void logoutPlayGame(System.Action<bool, string> callback)
         {
             if (getJava() == null)
                 return;
-            // Empty when _callback is null, meaning no receiver is created for the reply.
-            string _uri = "";
-            if (_callback != null)
+            // Empty when callback is null, meaning no receiver is created for the reply.
+            string receiverName = "";
+            if (callback != null)
             {
-                _uri = DateTime.Now.Ticks + "";
-                GameObject _go = new GameObject("GoogleGame_Signout_Result_" + _uri);
-                OnStringResult _callback1 = _go.AddComponent<OnStringResult>();
-                _callback1.callback = (result) =>
+                receiverName = DateTime.Now.Ticks + "";
+                GameObject go = new GameObject("GoogleGame_Signout_Result_" + receiverName);
+                OnStringResult receiver = go.AddComponent<OnStringResult>();
+                receiver.callback = (result) =>
                 {
-                    if (_callback == null)
+                    if (callback == null)
                         return;
                     SDKMessage message = SDKMessage.Parse(result);
-                    _callback(message.status == 1, message.data);
+                    callback(message.status == 1, message.data);
                 };
-                _uri = _go.name;
+                receiverName = go.name;
             }
-            getJava().CallStatic("doPlayGamesLogout", _uri);
+            getJava().CallStatic("doPlayGamesLogout", receiverName);
         }
     }
 
@@ -142,18 +142,18 @@ public class PlayGameAPI
         {
             if (getJava() == null)
                 return;
-            string uri = "";
+            string receiverName = "";
             if (listener != null)
             {
-                uri = DateTime.Now.Ticks + "";
-                GameObject go = new GameObject("GoogleGame_Quickgame_Result_" + uri);
+                receiverName = DateTime.Now.Ticks + "";
+                GameObject go = new GameObject("GoogleGame_Quickgame_Result_" + receiverName);
                 OnPlayGameSDKCallback callback = go.AddComponent<OnPlayGameSDKCallback>();
                 callback.mListener = listener;
-                uri = go.name;
+                receiverName = go.name;
             }
             // minOtherPlayer and maxOtherPlayer are passed on unchanged. No range or min <= max
             // check is made on this side.
-            getJava().CallStatic("doQuickGame", minOtherPlayer, maxOtherPlayer, uri);
+            getJava().CallStatic("doQuickGame", minOtherPlayer, maxOtherPlayer, receiverName);
         }
 
         /// <summary>
@@ -166,16 +166,16 @@ public class PlayGameAPI
         {
             if (getJava() == null)
                 return;
-            string uri = "";
+            string receiverName = "";
             if (listener != null)
             {
-                uri = DateTime.Now.Ticks + "";
-                GameObject go = new GameObject("GoogleGame_Invite_Result_" + uri);
+                receiverName = DateTime.Now.Ticks + "";
+                GameObject go = new GameObject("GoogleGame_Invite_Result_" + receiverName);
                 OnPlayGameSDKCallback callback = go.AddComponent<OnPlayGameSDKCallback>();
                 callback.mListener = listener;
-                uri = go.name;
+                receiverName = go.name;
             }
-            getJava().CallStatic("doInvite", minOtherPlayer, maxOtherPlayer, uri);
+            getJava().CallStatic("doInvite", minOtherPlayer, maxOtherPlayer, receiverName);
         }
 
         /// <summary>
@@ -186,18 +186,18 @@ public class PlayGameAPI
         {
             if (getJava() == null)
                 return;
-            string uri = "";
+            string receiverName = "";
             if (listener != null)
             {
-                uri = DateTime.Now.Ticks + "";
-                GameObject go = new GameObject("GoogleGame_SeeInvite_Result_" + uri);
+                receiverName = DateTime.Now.Ticks + "";
+                GameObject go = new GameObject("GoogleGame_SeeInvite_Result_" + receiverName);
                 OnPlayGameSDKCallback callback = go.AddComponent<OnPlayGameSDKCallback>();
                 callback.mListener = listener;
-                uri = go.name;
+                receiverName = go.name;
             }
             // Only the listener's receiver name is sent. Which invitation gets picked is decided
             // on the plugin side.
-            getJava().CallStatic("doSeeInvites", uri);
+            getJava().CallStatic("doSeeInvites", receiverName);
         }
 
         /// <summary>
@@ -209,17 +209,17 @@ public class PlayGameAPI
         {
             if (getJava() == null)
                 return;
-            string uri = "";
+            string receiverName = "";
             if (listener != null)
             {
-                uri = DateTime.Now.Ticks + "";
-                GameObject go = new GameObject("GoogleGame_AcceptInvite_Result_" + uri);
+                receiverName = DateTime.Now.Ticks + "";
+                GameObject go = new GameObject("GoogleGame_AcceptInvite_Result_" + receiverName);
                 OnPlayGameSDKCallback callback = go.AddComponent<OnPlayGameSDKCallback>();
                 callback.mListener = listener;
-                uri = go.name;
+                receiverName = go.name;
             }
             // invitorId is forwarded unchanged, including null or empty values.
-            getJava().CallStatic("doAcceptInvites", invitorId, uri);
+            getJava().CallStatic("doAcceptInvites", invitorId, receiverName);
         }
 
         /// <summary>
