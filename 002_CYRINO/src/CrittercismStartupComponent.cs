@@ -13,7 +13,7 @@ public class CrittercismStartupComponent : MonoBehaviour {
 			receivedMemoryWarning=true;
 			float memoryUsage=0.0f;
 			// Resident bytes in MiB; for example, 104857600 bytes gives 100.
-			memoryUsage=(float) SVPlugin.GetMemoryResidentBytes() / (1024.0f*1024.0f);
+			memoryUsage=SVPlugin.GetMemoryResidentBytes() / (1024.0f*1024.0f);
 
 			string levelString = SVLevelManager.Instance == null ? "NA" : SVLevelManager.Instance.Level.ToString();
 			LTDebug.SplunkLogSampled("Player level "+levelString+", "+memoryUsage+" MB "+"\"" + SVPlugin.GetManufacturer() + "\" \"" + SVPlugin.GetModel() + "\" \"" + SystemInfo.operatingSystem + "\"", "MemoryWarning", message);

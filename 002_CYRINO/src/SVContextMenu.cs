@@ -64,7 +64,7 @@ public class SVContextMenu : MonoBehaviour
             float maxHeight = BorderSize * 2 + (Grid.maxPerLine * this.Grid.cellHeight);
             if (height > maxHeight)
                 height = maxHeight;
-            int columns = Mathf.CeilToInt((float)Items.Count / (float)Grid.maxPerLine);
+            int columns = Mathf.CeilToInt((float)Items.Count / Grid.maxPerLine);
             width = BorderSize * 2 + (this.Grid.cellWidth * columns);
         }
         var scale = this.Background.transform.localScale;
@@ -138,8 +138,8 @@ public class SVContextMenu : MonoBehaviour
                 float distBot = Mathf.Abs(bounds.LowerRightLimit.position.y - buttonPos.y);
 
                 // The menu opens towards whichever edge is farther, so it stays within the bounds.
-                anchorPosition = (AnchorPosition)((distLeft < distRight ? AnchorPosition.Left : AnchorPosition.Right) |
-                    (distTop < distBot ? AnchorPosition.Top : AnchorPosition.Bottom));
+                anchorPosition = (distLeft < distRight ? AnchorPosition.Left : AnchorPosition.Right) |
+                    (distTop < distBot ? AnchorPosition.Top : AnchorPosition.Bottom);
             } else
             {
                 anchorPosition = AnchorPosition.Default;

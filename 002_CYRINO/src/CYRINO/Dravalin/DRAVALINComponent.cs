@@ -101,7 +101,7 @@ namespace CYRINO.Dravalin
 
 		public static DRAVALINComponent Initialize()
 		{
-			return Initialize((Dictionary<string, object>)null);
+			return Initialize(null);
 		}
 
 		public static DRAVALINComponent Initialize(Dictionary<string, object> dravalinConfig)

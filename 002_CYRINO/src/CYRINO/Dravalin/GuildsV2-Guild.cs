@@ -103,7 +103,7 @@ public static partial class GuildsV2
 			public static void Put(string guildId, Dictionary<string, object> attributes, Callback<GuildDataModel> callback)
 			{
 				// The response type is GuildDataModel, not the attribute map that Get returns.
-				ServiceCallJson("put", String.Format("guild/{0}/attributes", guildId), (System.Collections.IDictionary)attributes, (HTTP.Request request) => {
+				ServiceCallJson("put", String.Format("guild/{0}/attributes", guildId), attributes, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -144,7 +144,7 @@ public static partial class GuildsV2
 				// A single action is still sent as a one-element JSON list, the same body shape
 				// PostTransactions uses.
 				var actions = new List<object>{action.ToJson()};
-				ServiceCallJson("post", String.Format("guild/{0}/currencies/transaction", guildId), (System.Collections.IList)actions, (HTTP.Request request) => {
+				ServiceCallJson("post", String.Format("guild/{0}/currencies/transaction", guildId), actions, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -159,7 +159,7 @@ public static partial class GuildsV2
 				var _actions = new List<object>();
 				foreach (var a in actions)
 					_actions.Add(a.ToJson());
-				ServiceCallJson("post", String.Format("guild/{0}/currencies/transaction", guildId), (System.Collections.IList)_actions, (HTTP.Request request) => {
+				ServiceCallJson("post", String.Format("guild/{0}/currencies/transaction", guildId), _actions, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -171,7 +171,7 @@ public static partial class GuildsV2
 			{
 				// The dictionary has long values and is cast to non-generic IDictionary for
 				// serialization.
-				ServiceCallJson("put", String.Format("guild/{0}/currencies", guildId), (System.Collections.IDictionary)currencyValues, (HTTP.Request request) => {
+				ServiceCallJson("put", String.Format("guild/{0}/currencies", guildId), currencyValues, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -242,7 +242,7 @@ public static partial class GuildsV2
 			/// </summary>
 			public static void Put(string guildId, Dictionary<string, object> meta, Callback<GuildDataModel> callback)
 			{
-				ServiceCallJson("put", String.Format("guild/{0}/meta", guildId), (System.Collections.IDictionary)meta, (HTTP.Request request) => {
+				ServiceCallJson("put", String.Format("guild/{0}/meta", guildId), meta, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -291,7 +291,7 @@ public static partial class GuildsV2
 			public static void Put(string guildId, string metaGroup, Dictionary<string, object> meta, Callback<GuildDataModel> callback)
 			{
 				// Replaces only the keys under metaGroup with the given map.
-				ServiceCallJson("put", String.Format("guild/{0}/meta/{1}", guildId, metaGroup), (System.Collections.IDictionary)meta, (HTTP.Request request) => {
+				ServiceCallJson("put", String.Format("guild/{0}/meta/{1}", guildId, metaGroup), meta, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}

@@ -178,7 +178,7 @@ public static partial class GuildsV2
 					string.Format("player/{0}/guild/{1}/attributes", playerId, guildId) :
 					string.Format("player/{0}/attributes", playerId);
 				// Replaces the whole attribute set, not a merge.
-				ServiceCallJson("put", uri, (System.Collections.IDictionary)attributes, (HTTP.Request request) => {
+				ServiceCallJson("put", uri, attributes, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -260,7 +260,7 @@ public static partial class GuildsV2
 				string uri = guildId != null ?
 					string.Format("player/{0}/guild/{1}/currencies/transaction", playerId, guildId) :
 					string.Format("player/{0}/currencies/transaction", playerId);
-				ServiceCallJson("post", uri, (System.Collections.IList)_actions, (HTTP.Request request) => {
+				ServiceCallJson("post", uri, _actions, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -278,7 +278,7 @@ public static partial class GuildsV2
 					string.Format("player/{0}/currencies", playerId);
 				// Values are object-typed here, unlike the long values used by the guild
 				// currencies Put.
-				ServiceCallJson("put", uri, (System.Collections.IDictionary)currencies, (HTTP.Request request) => {
+				ServiceCallJson("put", uri, currencies, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}
@@ -350,7 +350,7 @@ public static partial class GuildsV2
 					string.Format("player/{0}/guild/{1}/meta", playerId, guildId) :
 					string.Format("player/{0}/meta", playerId);
 				// Replaces all player meta in the chosen scope.
-				ServiceCallJson("put", uri, (System.Collections.IDictionary)meta, (HTTP.Request request) => {
+				ServiceCallJson("put", uri, meta, (HTTP.Request request) => {
 					CommonCallback(request, callback);
 				});
 			}

@@ -74,7 +74,7 @@ public static partial class GuildsV2
 				query["flags"] = flags;
 			// Player IDs go in the JSON body, not the query. Unlike name search, queryMode adds no
 			// escape flag here. A null list sends no body.
-			ServiceCallJson("post", String.Format("guild/search/byplayerid?{0}", EncodeQuery(query)), (System.Collections.IList)playerIds, (HTTP.Request request) => {
+			ServiceCallJson("post", String.Format("guild/search/byplayerid?{0}", EncodeQuery(query)), playerIds, (HTTP.Request request) => {
 				CommonCallback(request, callback);
 			});
 		}

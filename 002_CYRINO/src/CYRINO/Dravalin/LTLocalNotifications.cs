@@ -40,7 +40,7 @@ namespace CYRINO.Dravalin
 				
 				if (!string.IsNullOrEmpty(firedateunixts))
 				{
-					dict.Add(LocalNotificationKeys.kFiredateunixts, (object)firedateunixts);
+					dict.Add(LocalNotificationKeys.kFiredateunixts, firedateunixts);
 				}
 				
 				if (!string.IsNullOrEmpty(alertBody))

@@ -197,7 +197,7 @@ namespace CYRINO.Dravalin
 					provider = "GCM";
 					if (data.ContainsKey("transport"))
 					{
-						provider = (string)data.GetOrThrow<string>("transport");
+						provider = data.GetOrThrow<string>("transport");
 					}
 					RegisterDeviceToken(deviceToken, callback, provider);
 				}

@@ -52,7 +52,7 @@ namespace CYRINO.Dravalin.LeaderboardsV2Model
 			}
 
 			var container = new ResponseContainer<T> () {
-				StatusCode = json.GetOrDefault((string)"status_code", (string)null)
+				StatusCode = json.GetOrDefault("status_code", (string)null)
 			};
 			// ErrorData keeps its default fields when no map holds all of category, code and msg.
 			// The error data is searched as the child of a map, so a list of error blocks is too.
@@ -80,11 +80,11 @@ namespace CYRINO.Dravalin.LeaderboardsV2Model
 				if (dictionary.ContainsKey("category") && dictionary.ContainsKey("code") && dictionary.ContainsKey("msg"))
 				{
 
-					errorData.Category = dictionary.GetOrDefault((string)"category", (string)null);
+					errorData.Category = dictionary.GetOrDefault("category", (string)null);
 					// The code is read as a long and cast straight to the enum. Unknown numbers
 					// are kept as they are rather than rejected.
-					errorData.Code = (LeaderboardErrorCode)dictionary.GetOrDefault((string)"code", (long)0);
-					errorData.Msg = dictionary.GetOrDefault((string)"msg", (string)null);
+					errorData.Code = (LeaderboardErrorCode)dictionary.GetOrDefault("code", (long)0);
+					errorData.Msg = dictionary.GetOrDefault("msg", (string)null);
 					return true;
 				}
 				//Otherwise search the nested dictionaries
