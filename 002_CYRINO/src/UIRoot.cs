@@ -32,11 +32,10 @@ public class UIRoot : MonoBehaviour
     /// </summary>
     public static void yunShow(bool isShowLoadingText = true,System.Action yunShowCallback = null,float delay = 1f)
     {
-        flag = true;
+        isCovering = true;
         YunShowCallback = yunShowCallback;
         instance.yun.gameObject.SetActive(true);
         instance.yun.GetComponent<Animation>().Play("yun-animation0");
-        Vector3 p = new Vector3(1900, (int)(Screen.height / 2), 0);
         if (SVGameManager.VisitMode)
         {
         }
@@ -55,11 +54,11 @@ public class UIRoot : MonoBehaviour
     }
     /// <summary>
     /// Uncovers the screen. The clouds are hidden after the delay only if no yunShow call has set
-    /// flag back to true meanwhile.
+    /// isCovering back to true meanwhile.
     /// </summary>
     public static void yunDispear(bool isMoveCamera = true, float delay = 2.5f,System.Action yunDispearCallback = null)
     {
-        flag = false;
+        isCovering = false;
         YunDispearCallback = yunDispearCallback;
         instance.yun.gameObject.SetActive(true);
         instance.yun.GetComponent<Animation>().Play("yun-animation1");
@@ -67,10 +66,9 @@ public class UIRoot : MonoBehaviour
         instance.CancelInvoke("showLoadingText");
         instance.loadingText.SetActive(false);
         if (isMoveCamera) {
-            Vector3 p = new Vector3(1600, 200, 1462);
+            Vector3 targetPosition = new Vector3(1600, 200, 1462);
             if (SVGameManager.VisitMode)
             {
-                Vector3 targetPosition = p;
                 // Zooms to 70% of the controller's maximum perspective distance over 0.6 seconds.
                 SVRtsCameraController.FocusCameraAt(targetPosition, SVRtsCameraController.Instance.maxPerspectiveDistance * 0.7f, null, 0.6f);
             }
@@ -86,11 +84,11 @@ public class UIRoot : MonoBehaviour
 	}
 
     /// <summary>
-    /// Checks flag so that a cover started during the uncover delay keeps the clouds visible.
+    /// Checks isCovering so that a cover started during the uncover delay keeps the clouds visible.
     /// </summary>
     private void disactive()
     {
-        if (!flag) {
+        if (!isCovering) {
 			instance.yun.gameObject.SetActive (false);
 			if (YunDispearCallback != null) {
 				YunDispearCallback ();
@@ -253,7 +251,7 @@ public class UIRoot : MonoBehaviour
     // Cached value for efficiency
     Transform mTrans;
     public static UIRoot instance;
-    public static bool flag;
+    public static bool isCovering;
     void Start()
     {
         // Only the root carrying SVUIManager becomes the static instance used by the cloud

@@ -892,8 +892,6 @@ namespace CYRINO.Dravalin
 				}
 				else if( responses.ContainsKey("error") )
 				{
-					var error_ = ZMiniJSON.Json.Serialize(responses["error"]);
-					
 					EverythingFailed("error");
 				}
 				else
