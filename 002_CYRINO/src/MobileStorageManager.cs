@@ -786,8 +786,7 @@ public class MobileStorageManager : MonoBehaviour
 		{
 			get
 			{
-				string v = string.Empty;
-				var s = v + "{id: " + DebugId + " type: " + OpType + " name: " + _opName + " blobName: " + BlobName + " targetZids: ";
+				var s = "{id: " + DebugId + " type: " + OpType + " name: " + _opName + " blobName: " + BlobName + " targetZids: ";
 				if (TargetZids != null && TargetZids.Count > 0)
 					s += " " + string.Join(",", TargetZids.ToArray());
 

@@ -265,8 +265,7 @@ public static partial class GuildsV2
             customFields = escapedKeys;
         }
         
-        var temp = Json.Serialize(customFields);
-        return temp;
+        return Json.Serialize(customFields);
     }
     
     /// <summary>
@@ -288,8 +287,7 @@ public static partial class GuildsV2
             valueRange.Add(kvp.Value.HighValue);
         }
         
-        var temp = Json.Serialize(dict);
-        return temp;
+        return Json.Serialize(dict);
     }
     
     /// <summary>
@@ -309,8 +307,7 @@ public static partial class GuildsV2
             list.Add(dict);
         }
         
-        var temp = Json.Serialize(list);
-        return temp;
+        return Json.Serialize(list);
     }
     
     /// <summary>
@@ -324,8 +321,7 @@ public static partial class GuildsV2
         // body that fails to parse is passed to FromJson unchanged.
         if (request.response != null && !string.IsNullOrEmpty(request.response.Text))
         {
-            var result = ResponseContainer<T>.FromJson(request.response.Text);
-            return result;
+            return ResponseContainer<T>.FromJson(request.response.Text);
         }
         else
         {

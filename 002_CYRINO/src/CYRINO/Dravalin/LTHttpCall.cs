@@ -88,8 +88,7 @@ namespace CYRINO.Dravalin
 			// UTF-8.
 			payloadString = Encoding.Default.GetString(wwwRequest.bytes);
 			
-			var description = string.Format("url: {0} method: {1} headers: {2} payloadString: {3}", url, method, headers,payloadString);
-			return description;
+			return string.Format("url: {0} method: {1} headers: {2} payloadString: {3}", url, method, headers,payloadString);
 		}
 
 		/// <summary>

@@ -140,8 +140,7 @@ namespace CYRINO.Dravalin
 
         public static string EncodeToJson(object obj)
         {
-            string result = ZMiniJSON.Json.Serialize(obj);
-            return result;
+            return ZMiniJSON.Json.Serialize(obj);
         }
     }
 }
