@@ -1,5 +1,5 @@
 // Stand-ins for the parts of protobuf-net that the package keeps internal and the game's own
-// protobuf-net fragments (002_CYRINO/src/ProtoBuf) name: the serializer chain's interface and
+// protobuf-net fragments (src/ProtoBuf) name: the serializer chain's interface and
 // decorator base, and the callback kinds.
 using System;
 
