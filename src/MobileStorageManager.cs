@@ -831,10 +831,10 @@ public class MobileStorageManager : MonoBehaviour
 		{
 			try
 			{
-				var response_Hashtable = ZMiniJSON.Json.Deserialize(response.Text) as Dictionary<string, object>;
-				if (response_Hashtable != null)
+				var responseData = ZMiniJSON.Json.Deserialize(response.Text) as Dictionary<string, object>;
+				if (responseData != null)
 				{
-					HandleRawResponse(response_Hashtable);
+					HandleRawResponse(responseData);
 				}
 				else
 				{

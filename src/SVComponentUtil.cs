@@ -16,8 +16,8 @@ public class SVComponentUtil : MonoBehaviour
     {
         // Only MonoBehaviour components are touched; renderers, colliders and other built-in
         // components keep their state.
-        MonoBehaviour[] compoenents = gameObject.GetComponents<MonoBehaviour>();
-        foreach (MonoBehaviour member in compoenents)
+        MonoBehaviour[] components = gameObject.GetComponents<MonoBehaviour>();
+        foreach (MonoBehaviour member in components)
         {
             member.enabled = value;
         }

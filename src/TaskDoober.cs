@@ -67,13 +67,13 @@ public class TaskDoober : UnityEngine.MonoBehaviour
         string spriteName = string.Empty;
         if(this.spriteName == string.Empty)
         {
-            ProtoInventoryItem poity = SVProtoDatabase.GetDataByTypeAndId<ProtoInventoryItem>(resourceType);
-            if (poity == null)
+            ProtoInventoryItem protoItem = SVProtoDatabase.GetDataByTypeAndId<ProtoInventoryItem>(resourceType);
+            if (protoItem == null)
             {
                 remove();
                 return;
             }
-            spriteName = poity.icon;
+            spriteName = protoItem.icon;
         }
         else
         {

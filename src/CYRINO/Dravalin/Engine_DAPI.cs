@@ -652,15 +652,15 @@ namespace CYRINO.Dravalin
 			
 			string hostFile = QueuedSaveStatsFilePath;
 			string tempFile = QueuedTempSaveStatsFilePath;
-			List<DapiCallV2> copiedBathedCalls = batchedDapiCalls;
+			List<DapiCallV2> copiedBatchedCalls = batchedDapiCalls;
 			batchedDapiCalls = new List<DapiCallV2>(0);
 			
-			if (copiedBathedCalls.Count > 0)
+			if (copiedBatchedCalls.Count > 0)
 			{
 				List<Dictionary<string, object>> queueStatsList = new List<Dictionary<string, object>>(0);
 				List<Dictionary<string, object>> queueTempSaveStatsList = new List<Dictionary<string, object>>(0);		
 
-				foreach (DapiCallV2 call in copiedBathedCalls)
+				foreach (DapiCallV2 call in copiedBatchedCalls)
 				{
 					if (call.Category == "ztrackCallsToBeSavedOffline")
 					{
@@ -693,10 +693,10 @@ namespace CYRINO.Dravalin
 				//save queued stats
 				if (queueStatsList.Count > 0)
 				{						
-					string jz = CYRINO.Dravalin.ZMiniJSON.Json.Serialize(queueStatsList);
+					string json = CYRINO.Dravalin.ZMiniJSON.Json.Serialize(queueStatsList);
 					// Each batch is added as one more line, so earlier offline batches stay
 					// until they are sent.
-					if (WriteDataContents(jz, hostFile))
+					if (WriteDataContents(json, hostFile))
 					{
 						int currCount = PlayerPrefs.GetInt(saveStatsTrackerKey, 0);
 						int saveStatsCount = currCount + queueStatsList.Count;			
@@ -732,9 +732,9 @@ namespace CYRINO.Dravalin
 					}
 					
 					//continue saving
-					string jz = CYRINO.Dravalin.ZMiniJSON.Json.Serialize(queueTempSaveStatsList);
+					string json = CYRINO.Dravalin.ZMiniJSON.Json.Serialize(queueTempSaveStatsList);
 
-					if (WriteDataContents(jz, tempFile))
+					if (WriteDataContents(json, tempFile))
 					{
 						int saveStatsCount = tempSavedStatsCount + queueTempSaveStatsList.Count;
 						PlayerPrefs.SetInt (tempSaveStatsTrackerKey, saveStatsCount);

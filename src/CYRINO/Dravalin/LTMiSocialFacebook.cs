@@ -169,17 +169,17 @@ namespace CYRINO.Dravalin
 							//ageRange 
 							if (dict.ContainsKey("age_range"))
 							{
-								var age_nums = dict["age_range"] as Dictionary<string, object>;
-								if (age_nums.ContainsKey("min"))
+								var ageRange = dict["age_range"] as Dictionary<string, object>;
+								if (ageRange.ContainsKey("min"))
 								{
 									// Convert.ToInt32 accepts any boxed numeric type the JSON
 									// parser returns, such as long or double. A double is rounded
 									// to the nearest integer.
-									LTMiSocial.MinAge = Convert.ToInt32(age_nums["min"]);
+									LTMiSocial.MinAge = Convert.ToInt32(ageRange["min"]);
 								}
-								if (age_nums.ContainsKey("max"))
+								if (ageRange.ContainsKey("max"))
 								{
-									LTMiSocial.MaxAge = Convert.ToInt32(age_nums["max"]);
+									LTMiSocial.MaxAge = Convert.ToInt32(ageRange["max"]);
 								}
 							}
 
