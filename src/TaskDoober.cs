@@ -296,9 +296,9 @@ public class TaskDoober : UnityEngine.MonoBehaviour
             return 0;
 
         //Amount of doober is odd, the middle doober is at 0 place. And the float of start doober position is minus.
-        float halfOfTotleWidth = (amount - 1) / 2 * width + (amount - 1) % 2 * width/2;
+        float halfOfTotalWidth = (amount - 1) / 2 * width + (amount - 1) % 2 * width/2;
         //Each time, add one width,
-        float posX = index * width - halfOfTotleWidth;// Start at farthest distance to the right..
+        float posX = index * width - halfOfTotalWidth;// Start at farthest distance to the right..
         return posX;
     }
 
